@@ -1,0 +1,87 @@
+using DalnoTia.Util;
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace DalnoTia
+{
+    /// <summary>
+    /// 外部调用动态库
+    /// </summary>
+    public class ExtendMethods
+    {
+        #region 成员
+        public Assembly m_Assembly { get; set; }
+        #endregion
+
+        #region 单例模式
+        private static ExtendMethods m_Instance1;
+        private static ExtendMethods m_Instance { get => m_Instance1; set => m_Instance1 = value; }
+
+        public static ExtendMethods Instance
+        {
+            get
+            {
+                if (m_Instance == null)
+                    m_Instance = new ExtendMethods();
+                return m_Instance;
+            }
+        }
+        #endregion
+
+        #region 构造函数
+        public ExtendMethods()
+        {
+            this.m_Assembly = null;
+        }
+        #endregion
+
+        #region 加载程序集
+        /// <summary>
+        /// 加载程序集
+        /// </summary>
+        public void LoadAssembly()
+        {
+             string path = Path.Combine(Directory.GetCurrentDirectory(), "External", "Dll");
+            if (!Directory.Exists(path))
+                return;
+
+            //查找是否存在CSScriptHelper类库
+            foreach (string filefullname in Directory.GetFiles(path, "*.dll"))
+            {
+                if (Path.GetFileName(filefullname) == "DALRALIX_CommBase.dll")
+                    this.m_Assembly = Assembly.LoadFrom(filefullname);
+                else
+                    Assembly.LoadFrom(filefullname);
+            }
+        }
+        #endregion
+
+        #region 执行外部程序
+        /// <summary>
+        /// 执行外部程序
+        /// </summary>
+        public void ExecApp(string exeName, string paramsters)
+        {
+            if (this.m_Assembly == null)
+            {
+                string path = Path.Combine(Directory.GetCurrentDirectory(), "External", "Dll", "DALRALIX_CommBase.dll");
+                if (!File.Exists(path))
+                    return;
+                this.m_Assembly = Assembly.LoadFrom(path);
+            }
+
+
+            // 执行Exe
+            Type type = this.m_Assembly.GetType($"DALRALIX_CommBase.Util.CSScriptHelper");
+            if (type == null)
+                return;
+            object obj = type.GetConstructor(new Type[] { typeof(string) }).Invoke(new object[] { "ExtendMethods.cs" });
+            MethodInfo methodInfo = type.GetMethod("Execute", new Type[] { typeof(string), typeof(string), typeof(object[]) });
+            methodInfo.Invoke(obj, new object[] { "ExecMethods", "ExecApp", new object[] { exeName, paramsters } });
+            return;
+        }
+        #endregion
+    }
+}
