@@ -136,10 +136,10 @@ namespace OLP_CommBase
                 m_FileSavePath = GetFilePath(string.Format("{0}_{1}.txt", FileNamePrefix, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss")));
             }
 
-            m_CommWriter.AddDataToFile(m_FileSavePath, data);
-            // Start does nothing if the writer is already running, so calling it after every add
-            // is enough to restart it after Stop.
+            // Start does nothing if the writer is already running, so calling it before every add
+            // is enough to restart it after Stop (a first Start clears the queues).
             m_CommWriter.Start();
+            m_CommWriter.AddDataToFile(m_FileSavePath, data);
         }
 
         private void WriteLogFile(string fileName, byte[] data)
@@ -149,8 +149,8 @@ namespace OLP_CommBase
                 return;
             }
 
-            m_CommWriter.AddDataToFile(GetFilePath(fileName), data);
             m_CommWriter.Start();
+            m_CommWriter.AddDataToFile(GetFilePath(fileName), data);
         }
 
         private string GetFilePath(string fileName)
