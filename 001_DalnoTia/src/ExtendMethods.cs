@@ -50,7 +50,7 @@ namespace DalnoTia
             //查找是否存在CSScriptHelper类库
             foreach (string filefullname in Directory.GetFiles(path, "*.dll"))
             {
-                if (Path.GetFileName(filefullname) == "DALRALIX_CommBase.dll")
+                if (Path.GetFileName(filefullname) == "OLP_CommBase.dll")
                     this.m_Assembly = Assembly.LoadFrom(filefullname);
                 else
                     Assembly.LoadFrom(filefullname);
@@ -66,7 +66,7 @@ namespace DalnoTia
         {
             if (this.m_Assembly == null)
             {
-                string path = Path.Combine(Directory.GetCurrentDirectory(), "External", "Dll", "DALRALIX_CommBase.dll");
+                string path = Path.Combine(Directory.GetCurrentDirectory(), "External", "Dll", "OLP_CommBase.dll");
                 if (!File.Exists(path))
                     return;
                 this.m_Assembly = Assembly.LoadFrom(path);
@@ -74,7 +74,7 @@ namespace DalnoTia
 
 
             // 执行Exe
-            Type type = this.m_Assembly.GetType($"DALRALIX_CommBase.Util.CSScriptHelper");
+            Type type = this.m_Assembly.GetType($"OLP_CommBase.Util.CSScriptHelper");
             if (type == null)
                 return;
             object obj = type.GetConstructor(new Type[] { typeof(string) }).Invoke(new object[] { "ExtendMethods.cs" });

@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace Tests
+{
+    /// <summary>
+    /// Paths of the built programs and an X display (Xvfb, started once if none is set).
+    /// </summary>
+    static class TestEnv
+    {
+        public static readonly string TestDir = AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>Output folder of a project built beside the tests, e.g. "001_DalnoTia".</summary>
+        public static string OutputOf(string folder)
+        {
+            DirectoryInfo net48 = new DirectoryInfo(TestDir.TrimEnd('/'));
+            return Path.Combine(net48.Parent.Parent.Parent.Parent.FullName, folder, "bin", net48.Parent.Name, net48.Name);
+        }
+
+        public static string NewTempDir()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "benchtest-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        public static void CopyDir(string from, string to)
+        {
+            foreach (string dir in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+                Directory.CreateDirectory(dir.Replace(from, to));
+            foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                File.Copy(file, file.Replace(from, to), true);
+        }
+
+        private static readonly object DisplayLock = new object();
+
+        public static void EnsureDisplay()
+        {
+            lock (DisplayLock)
+            {
+                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
+                    return;
+                string display = ":" + (90 + Process.GetCurrentProcess().Id % 100);
+                Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", display + " -screen 0 1280x800x24") { UseShellExecute = false });
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => xvfb.Kill();
+                System.Threading.Thread.Sleep(1500);
+                Environment.SetEnvironmentVariable("DISPLAY", display);
+            }
+        }
+
+        public static bool WaitFor(Func<bool> condition, int ms)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > ms)
+                    return false;
+                System.Threading.Thread.Sleep(50);
+            }
+            return true;
+        }
+    }
+}
