@@ -1,8 +1,14 @@
+using DORDEVIO;
 using OLP_CommBase;
 using OLP_CommBase.Base;
 using OLP_CommBase.Util;
+using SOLRAVO.Comm.Events;
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 
 namespace Example
 {
@@ -17,8 +23,12 @@ namespace Example
             {
                 case "log": return LogDemo(args);
                 case "base": return BaseDemo(args);
+                case "serial": return SerialDemo(args);
+                case "can": return CanDemo(args);
+                case "panel": return PanelDemo();
                 default:
-                    Console.WriteLine("usage: Example.exe log [level] | base <hex bytes>");
+                    Console.WriteLine("usage: Example.exe log [level] | base <hex bytes> | serial <port> [sync|async] [seconds]"
+                        + " | can <id> <hex data> [baud rate] [device index] | panel");
                     return 1;
             }
         }
@@ -61,6 +71,74 @@ namespace Example
             EventHandle.Instance.SetFilterEvent(2, false);
             EventHandle.Instance.Invoke(1, "delivered");
             EventHandle.Instance.Invoke(2, "filtered out");
+            return 0;
+        }
+
+        static void PrintDataSet(Dictionary<string, Dictionary<string, object>> dataSet)
+        {
+            foreach (var section in dataSet)
+                Console.WriteLine("  {0}: {1}", section.Key, string.Join(", ", section.Value.Select(p => p.Key + "=" + (p.Value ?? "(unset)"))));
+        }
+
+        static void PrintReply(RecvEventArgs args)
+        {
+            Console.WriteLine("_RecvEvent {0}: {1}", args.Name, args.RecvData.ConvertBytesToString());
+        }
+
+        /// <summary>Polls (or listens, async) on a serial port, then sends one manual frame.</summary>
+        static int SerialDemo(string[] args)
+        {
+            DALRALIX_SerialPort_Ctrl serial = new DALRALIX_SerialPort_Ctrl();
+            serial._PortName = args[1];
+            serial._BaudRate = 9600;
+            serial._CRCMode = DALRALIX_SerialPort_Ctrl.CRC_Mode.Standard;
+            serial._CommMode = args.Length > 2 && args[2] == "async" ? DALRALIX_SerialPort_Ctrl.COMM_Mode.Asynchronous : DALRALIX_SerialPort_Ctrl.COMM_Mode.Synchronous;
+            serial._RecvEvent += PrintReply;
+            serial.Init();
+            serial.Start();
+            int seconds = args.Length > 3 ? int.Parse(args[3]) : 3;
+            for (int i = 0; i < seconds; i++)
+            {
+                Thread.Sleep(1000);
+                Console.WriteLine("CheckState={0} CommState={1} sent={2} received={3} errors={4}", serial.CheckState(), serial.GetCommState(),
+                    serial.GetSendCount(), serial.GetRecvCount(), serial.GetErrorCount());
+                PrintDataSet(serial._DataSet);
+            }
+            Console.WriteLine("manual send: ID 1, function 0x10, address 200, length 1, data 12 34");
+            serial.SendData(1, 0x10, 200, 1, new byte[] { 0x12, 0x34 }, "manual", 0, 3000);
+            Thread.Sleep(1000);
+            serial.Stop();
+            Console.WriteLine("stopped, CheckState={0}", serial.CheckState());
+            return 0;
+        }
+
+        /// <summary>Starts the CAN component on the ControlCAN stand-in and sends one frame.</summary>
+        static int CanDemo(string[] args)
+        {
+            DALRALIX_CAN_Ctrl can = new DALRALIX_CAN_Ctrl();
+            if (args.Length > 3) can._BaudRate = args[3];
+            if (args.Length > 4) can._DeviceIndex = uint.Parse(args[4]);
+            can._CommInterval = 100;
+            uint id = uint.Parse(args[1]);
+            can._RecvEvent += e => { if (e.Name == id.ToString()) PrintReply(e); };
+            can.Init();
+            can.Start();
+            Console.WriteLine("started, CheckState={0}", can.CheckState());
+            can.SendData(id, Hex(args.Length > 2 ? args[2] : ""));
+            Thread.Sleep(500);
+            PrintDataSet(can._DataSet);
+            can.Stop();
+            Console.WriteLine("stopped, CheckState={0}", can.CheckState());
+            return 0;
+        }
+
+        /// <summary>A window with one DALRALIX_Panel.</summary>
+        static int PanelDemo()
+        {
+            Form form = new Form { Text = "DALRALIX_Panel", ClientSize = new Size(360, 220), BackColor = Color.White };
+            form.Controls.Add(new DALRALIX_Panel { Location = new Point(30, 30), Size = new Size(300, 160), StartColor = Color.LightSkyBlue,
+                EndColor = Color.Navy, BorderColor = Color.DarkOrange, BorderSize = 3, Radious = 40 });
+            Application.Run(form);
             return 0;
         }
     }

@@ -1,4 +1,4 @@
-using DALRALIX_CommBase;
+using OLP_CommBase;
 using SOLRAVO;
 using SOLRAVO.Comm;
 using SOLRAVO.Comm.Data;

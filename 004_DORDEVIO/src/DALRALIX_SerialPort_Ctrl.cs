@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO.Ports;
-using DALRALIX_CommBase;
+using OLP_CommBase;
 
 namespace DORDEVIO
 {

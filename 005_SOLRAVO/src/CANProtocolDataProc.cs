@@ -1,5 +1,5 @@
-using DALRALIX_CommBase;
-using DALRALIX_CommBase.Util;
+using OLP_CommBase;
+using OLP_CommBase.Util;
 using SOLRAVO.Comm.Data;
 using SOLRAVO.Config;
 using System;

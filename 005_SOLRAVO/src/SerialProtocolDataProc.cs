@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DALRALIX_CommBase;
-using DALRALIX_CommBase.Util;
+using OLP_CommBase;
+using OLP_CommBase.Util;
 using SOLRAVO.Config;
 
 namespace SOLRAVO

@@ -29,6 +29,22 @@ namespace OLP_CommBase.Util
         }
 
         /// <summary>
+        /// Resolves a configuration or script file as ReadIniFileHelper does: a bare file name is
+        /// looked up under "Config" relative to the current directory, then under "External"; a
+        /// name with any directory part is used as given.
+        /// </summary>
+        public static string GetConfigFilePath(string fileName)
+        {
+            if (string.IsNullOrEmpty(Path.GetDirectoryName(fileName)))
+                fileName = Path.Combine("Config", fileName);
+
+            if (!File.Exists(fileName))
+                fileName = Path.Combine("External", fileName);
+
+            return new FileInfo(fileName).FullName;
+        }
+
+        /// <summary>
         /// 字节数组转十六进制字符串，如 "01 03 00 0A"
         /// </summary>
         public static string ConvertBytesToString(this byte[] data)

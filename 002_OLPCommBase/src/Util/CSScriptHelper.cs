@@ -19,18 +19,11 @@ namespace OLP_CommBase.Util
         private readonly object m_Lock = new object();
 
         /// <summary>
-        /// A bare file name is looked up under "Config" relative to the current directory, then
-        /// under "External"; a name with any directory part is used as given.
+        /// 脚本文件，路径解析见 BaseUtil.GetConfigFilePath
         /// </summary>
         public CSScriptHelper(string fileName)
         {
-            if (string.IsNullOrEmpty(Path.GetDirectoryName(fileName)))
-                fileName = Path.Combine("Config", fileName);
-
-            if (!File.Exists(fileName))
-                fileName = Path.Combine("External", fileName);
-
-            m_ScriptFile = new FileInfo(fileName).FullName;
+            m_ScriptFile = BaseUtil.GetConfigFilePath(fileName);
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-using DALRALIX_CommBase.Util;
+using OLP_CommBase.Util;
 using SOLRAVO.Comm.Data;
 using SOLRAVO.Comm.Events;
 using SOLRAVO.Config;
