@@ -2,10 +2,15 @@ using DORDEVIO;
 using OLP_CommBase;
 using OLP_CommBase.Base;
 using OLP_CommBase.Util;
+using OLP_CommTools.Comm;
+using OLP_CommTools.Factory;
+using OLP_CommTools.Interface;
+using OLP_CommTools.Util;
 using SOLRAVO.Comm.Events;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
@@ -26,9 +31,16 @@ namespace Example
                 case "serial": return SerialDemo(args);
                 case "can": return CanDemo(args);
                 case "panel": return PanelDemo();
+                case "rtlog": return RealTimeLogDemo(args);
+                case "upgrade": return UpgradeDemo(args);
+                case "xls": return XlsDemo(args);
+                case "cmd": return CmdDemo(args);
+                case "script": return ScriptDemo(args);
                 default:
                     Console.WriteLine("usage: Example.exe log [level] | base <hex bytes> | serial <port> [sync|async] [seconds]"
-                        + " | can <id> <hex data> [baud rate] [device index] | panel");
+                        + " | can <id> <hex data> [baud rate] [device index] | panel"
+                        + " | rtlog <port> <folder> <interval ms> <csv|xls|both> [seconds] | upgrade <port> <hex step>[=<hex reply>] ..."
+                        + " | xls <csv file> | cmd <line> ... | script <program> <parameters>");
                     return 1;
             }
         }
@@ -85,17 +97,23 @@ namespace Example
             Console.WriteLine("_RecvEvent {0}: {1}", args.Name, args.RecvData.ConvertBytesToString());
         }
 
+        static DALRALIX_SerialPort_Ctrl StartSerial(string port, bool async = false)
+        {
+            DALRALIX_SerialPort_Ctrl serial = new DALRALIX_SerialPort_Ctrl();
+            serial._PortName = port;
+            serial._BaudRate = 9600;
+            serial._CRCMode = DALRALIX_SerialPort_Ctrl.CRC_Mode.Standard;
+            serial._CommMode = async ? DALRALIX_SerialPort_Ctrl.COMM_Mode.Asynchronous : DALRALIX_SerialPort_Ctrl.COMM_Mode.Synchronous;
+            serial.Init();
+            serial.Start();
+            return serial;
+        }
+
         /// <summary>Polls (or listens, async) on a serial port, then sends one manual frame.</summary>
         static int SerialDemo(string[] args)
         {
-            DALRALIX_SerialPort_Ctrl serial = new DALRALIX_SerialPort_Ctrl();
-            serial._PortName = args[1];
-            serial._BaudRate = 9600;
-            serial._CRCMode = DALRALIX_SerialPort_Ctrl.CRC_Mode.Standard;
-            serial._CommMode = args.Length > 2 && args[2] == "async" ? DALRALIX_SerialPort_Ctrl.COMM_Mode.Asynchronous : DALRALIX_SerialPort_Ctrl.COMM_Mode.Synchronous;
+            DALRALIX_SerialPort_Ctrl serial = StartSerial(args[1], args.Length > 2 && args[2] == "async");
             serial._RecvEvent += PrintReply;
-            serial.Init();
-            serial.Start();
             int seconds = args.Length > 3 ? int.Parse(args[3]) : 3;
             for (int i = 0; i < seconds; i++)
             {
@@ -140,6 +158,74 @@ namespace Example
                 EndColor = Color.Navy, BorderColor = Color.DarkOrange, BorderSize = 3, Radious = 40 });
             Application.Run(form);
             return 0;
+        }
+
+        /// <summary>Logs a few _DataSet columns to CSV, XLS or both while polling.</summary>
+        static int RealTimeLogDemo(string[] args)
+        {
+            DALRALIX_SerialPort_Ctrl serial = StartSerial(args[1]);
+            RealTimeFileType type = args[4] == "xls" ? RealTimeFileType.XLS : args[4] == "both" ? RealTimeFileType.CSVANDXLS : RealTimeFileType.CSV;
+            IRealTimeDataSave saver = CommFactory.GetRTDataSaveInstance(serial, RealTimeDataType.COMM_LOWVOL, type);
+            saver.Directorypath = args[2];
+            saver.Interval = int.Parse(args[3]);
+            saver.FileNamePrefix = "bench";
+            saver.AddDataItemProc("Time", func: v => DateTime.Now.ToString("HH:mm:ss.fff"));
+            saver.AddDataItemProc("Voltage(V)", "reg_100", "Voltage", v => BaseDataConvert.ConvertData2String(v, 1, "F1"));
+            saver.AddDataItemProc("Current(A)", "reg_100", "Current");
+            // Current is written only while the device reports CommState true.
+            saver.AddDataItemCheckFunc("Current(A)", "reg_0_1", "CommState", v => true.Equals(v));
+            saver.Start();
+            Thread.Sleep(1000 * (args.Length > 5 ? int.Parse(args[5]) : 4));
+            saver.Stop();
+            serial.Stop();
+            Thread.Sleep(600);
+            foreach (string file in Directory.GetFiles(args[2], "bench *", SearchOption.AllDirectories))
+                Console.WriteLine("{0}:\n{1}", file, File.ReadAllText(file));
+            return 0;
+        }
+
+        /// <summary>Runs upgrade steps on the serial port with polling paused.</summary>
+        static int UpgradeDemo(string[] args)
+        {
+            DALRALIX_SerialPort_Ctrl serial = StartSerial(args[1]);
+            Thread.Sleep(500);
+            serial.Pause();
+            ICommSysUpgrade upgrade = CommFactory.GetSysUpgradeInstance(serial);
+            upgrade.BindingInvoke((percent, msg) => Console.WriteLine("{0,5:F1}% {1}", percent, msg));
+            foreach (string step in args.Skip(2))
+            {
+                string[] parts = step.Split('=');
+                upgrade.AddDataItemProc(Hex(parts[0]), parts.Length > 1 ? Hex(parts[1]) : null, 3, 50, null, "step");
+            }
+            upgrade.Start();
+            serial.Stop();
+            return 0;
+        }
+
+        /// <summary>Turns a ';'-separated CSV file into a tab-separated .xls beside it.</summary>
+        static int XlsDemo(string[] args)
+        {
+            bool ok = OLP_CommTools.Util.CommUtils.AppendExcelFileData(args[1], args[1]);
+            string xls = Path.ChangeExtension(args[1], "xls");
+            Console.WriteLine("{0}: {1}\n{2}", xls, ok, ok ? File.ReadAllText(xls) : "");
+            return ok ? 0 : 1;
+        }
+
+        static int CmdDemo(string[] args)
+        {
+            string output;
+            OLP_CommTools.Util.CommUtils.ExecCmd(args.Skip(1).ToArray(), out output);
+            Console.Write(output);
+            return 0;
+        }
+
+        /// <summary>Starts a program through OLP_CommBase.dll's script (Config/ExtendMethods.cs).</summary>
+        static int ScriptDemo(string[] args)
+        {
+            string msg;
+            bool ok = new OLP_CommTools.Util.CommUtils().GetScriptInstance(args[1], args.Length > 2 ? args[2] : "", out msg);
+            Console.WriteLine("{0}: {1}", ok, msg);
+            return ok ? 0 : 1;
         }
     }
 }

@@ -18,6 +18,12 @@ namespace Tests
             return Path.Combine(net48.Parent.Parent.Parent.Parent.FullName, folder, "bin", net48.Parent.Name, net48.Name);
         }
 
+        /// <summary>The repository's stubs/ folder.</summary>
+        public static string StubsDir
+        {
+            get { return Path.GetFullPath(Path.Combine(OutputOf("stubs"), "..", "..", "..")); }
+        }
+
         public static string NewTempDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "benchtest-" + Guid.NewGuid().ToString("N"));

@@ -20,7 +20,7 @@ namespace OLP_CommTools.Factory
         /// <param name="fileType">实时数据保存格式</param>
         /// <returns>获取实时数据实施保存实例在工厂获取成功</returns>
         /// <remark>获取实时数据实施保存实例失败时，返回值为null.</remark>
-        public static IRealTimeDataSave GetRTDataSaveInstance(OLP_SerialPort_Ctrl commDataProc,
+        public static IRealTimeDataSave GetRTDataSaveInstance(DALRALIX_SerialPort_Ctrl commDataProc,
             RealTimeDataType type = RealTimeDataType.COMM_LOWVOL, 
             RealTimeFileType fileType = RealTimeFileType.CSV)
         {
@@ -68,7 +68,7 @@ namespace OLP_CommTools.Factory
         /// <param name="commDataProc">升级程序端口</param>
         /// <returns>获取升级程序实施保存实例在工厂获取成功</returns>
         /// <remark>获取升级程序实施保存实例失败时，返回值为null.</remark>
-        public static ICommSysUpgrade GetSysUpgradeInstance(OLP_SerialPort_Ctrl commDataProc)
+        public static ICommSysUpgrade GetSysUpgradeInstance(DALRALIX_SerialPort_Ctrl commDataProc)
         {
             // Each call makes a new upgrader that hooks the port's receive event. Instances are
             // never unhooked, so each one keeps getting replies.

@@ -8,7 +8,6 @@ using OLP_CommBase;
 using OLP_CommTools.Interface;
 using OLP_CommTools.Comm;
 
-using SOLRAVO.Serial;
 using SOLRAVO.Comm.Events;
 
 namespace OLP_CommTools.Util
@@ -38,7 +37,7 @@ namespace OLP_CommTools.Util
         /// <summary>
         /// 获取或者设置升级端口
         /// </summary>
-        private OLP_SerialPort_Ctrl m_Comm_Data_Proc { get; set; }
+        private DALRALIX_SerialPort_Ctrl m_Comm_Data_Proc { get; set; }
 
         /// <summary>
         /// 获取或者设置升级参数列表
@@ -54,7 +53,7 @@ namespace OLP_CommTools.Util
         /// 构造函数
         /// </summary>
         /// <param name="comm_Data_Proc">升级端口</param>
-        public CommSysUpgrade(OLP_SerialPort_Ctrl comm_Data_Proc)
+        public CommSysUpgrade(DALRALIX_SerialPort_Ctrl comm_Data_Proc)
         {
             this.m_IsRunning = false;
             this.m_RecvCmdState = false;

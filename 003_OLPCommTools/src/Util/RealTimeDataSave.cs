@@ -23,7 +23,7 @@ namespace OLP_CommTools.Util
         /// <summary>
         /// 处理DataSet中数据的对象
         /// </summary>
-        private OLP_SerialPort_Ctrl m_Comm_Data_Proc { get; set; }
+        private DALRALIX_SerialPort_Ctrl m_Comm_Data_Proc { get; set; }
 
         /// <summary>
         /// 标志位
@@ -106,7 +106,7 @@ namespace OLP_CommTools.Util
         /// </summary>
         /// <param name="commDataProc">数据处理对象</param>
         /// <param name="commWriter">数据写入对象</param>
-        public RealTimeDataSave(OLP_SerialPort_Ctrl commDataProc, ICommWriteFile<string> commWriter)
+        public RealTimeDataSave(DALRALIX_SerialPort_Ctrl commDataProc, ICommWriteFile<string> commWriter)
         {
             m_Comm_Data_Proc = commDataProc;
             m_CommWriteFile = commWriter;
@@ -122,7 +122,7 @@ namespace OLP_CommTools.Util
         /// <param name="commWriter">数据写入对象</param>
         /// <param name="fileNamePrefix">文件名称前缀</param>
         /// <param name="dirName">保存数据的文件夹名称</param>
-        public RealTimeDataSave(OLP_SerialPort_Ctrl commDataProc, ICommWriteFile<string> commWriter, string fileNamePrefix, string dirName = "OLP-FES-DATA-LOGS")
+        public RealTimeDataSave(DALRALIX_SerialPort_Ctrl commDataProc, ICommWriteFile<string> commWriter, string fileNamePrefix, string dirName = "OLP-FES-DATA-LOGS")
         {
             m_Comm_Data_Proc = commDataProc;
             m_CommWriteFile = commWriter;

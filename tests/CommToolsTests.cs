@@ -1,0 +1,172 @@
+using DORDEVIO;
+using OLP_CommBase.Base;
+using OLP_CommBase.Interface;
+using OLP_CommTools.Comm;
+using OLP_CommTools.Factory;
+using OLP_CommTools.Interface;
+using OLP_CommTools.Util;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    public class CommToolsTests
+    {
+        static DALRALIX_SerialPort_Ctrl StartSerial(string port)
+        {
+            DALRALIX_SerialPort_Ctrl serial = new DALRALIX_SerialPort_Ctrl();
+            serial._PortName = port;
+            serial._BaudRate = 9600;
+            serial._CRCMode = DALRALIX_SerialPort_Ctrl.CRC_Mode.Standard;
+            serial.Init();
+            serial.Start();
+            return serial;
+        }
+
+        [Fact]
+        public void RealTimeLoggingWritesOneHeaderAndARowPerInterval()
+        {
+            using (SerialBench bench = new SerialBench("101=100 102=2305 103=150"))
+            {
+                DALRALIX_SerialPort_Ctrl serial = StartSerial(bench.Port);
+                string dir = TestEnv.NewTempDir();
+                try
+                {
+                    Assert.True(TestEnv.WaitFor(() => serial._DataSet["reg_100"]["Voltage"] != null, 10000));
+                    IRealTimeDataSave saver = CommFactory.GetRTDataSaveInstance(serial);
+                    saver.Directorypath = dir;
+                    saver.Interval = 200;
+                    saver.FileNamePrefix = "configured";
+                    saver.AddDataItemProc("FILENAME_PREFIX", func: v => "unit");
+                    saver.AddDataItemProc("Voltage", "reg_100", "Voltage", v => BaseDataConvert.ConvertData2String(v, 1, "F1"));
+                    // CommState reads False (register 0 is 0), so Current's cells stay empty.
+                    saver.AddDataItemCheckFunc("Current", "reg_0_1", "CommState", v => true.Equals(v));
+                    saver.AddDataItemProc("Current", "reg_100", "Current");
+                    saver.AddDataItemProc("Raw", "reg_100", "Current");
+                    saver.Start();
+                    Thread.Sleep(2500);
+                    saver.Stop();
+                }
+                finally
+                {
+                    serial.Stop();
+                }
+
+                string file = Directory.GetFiles(Path.Combine(dir, "OLP-FES-DATA-LOGS")).Single();
+                Assert.StartsWith("unit ", Path.GetFileName(file));
+                Assert.EndsWith(".csv", file);
+                string[] lines = File.ReadAllLines(file);
+                Assert.Equal("Voltage;Current;Raw;", lines[0]);
+                Assert.True(lines.Length >= 4, string.Join("|", lines));
+                Assert.All(lines.Skip(1), line => Assert.Equal("230.5;;1.5;", line));
+            }
+        }
+
+        [Fact]
+        public void XlsWriterWritesTheHeaderOnlyOncePerFile()
+        {
+            string file = Path.Combine(TestEnv.NewTempDir(), "log.csv");
+            foreach (string row in new[] { "1;2;", "3;4;" })
+            {
+                ICommWriteFile<string> writer = CommFactory.GetRTDataWriterInstance(RealTimeFileType.XLS);
+                writer.Start();
+                writer.AddDataToFile(file, "A;B;");
+                writer.AddDataToFile(file, row);
+                Thread.Sleep(1200);
+                writer.Stop();
+            }
+            Assert.False(File.Exists(file));
+            Assert.Equal(new[] { "A\tB\t", "1\t2\t", "3\t4\t" }, File.ReadAllLines(Path.ChangeExtension(file, "xls")));
+        }
+
+        [Fact]
+        public void UpgradeStepsReportProgressAndSucceedWhenTheDeviceAnswers()
+        {
+            using (SerialBench bench = new SerialBench(""))
+            {
+                DALRALIX_SerialPort_Ctrl serial = StartSerial(bench.Port);
+                serial.Pause();
+                List<string> messages = new List<string>();
+                ICommSysUpgrade upgrade = CommFactory.GetSysUpgradeInstance(serial);
+                upgrade.BindingInvoke((percent, msg) => messages.Add(string.Format("{0:F0} {1}", percent, msg)));
+                upgrade.AddDataItemProc(new byte[] { 0xAA, 0x01 }, new byte[] { 0xAA, 0x01 }, 3, 50, null, "erase");
+                upgrade.AddDataItemProc(new byte[] { 0xAA, 0x02 }, new byte[] { 0xAA, 0x02 }, 3, 50, null, "write");
+                upgrade.Start();
+                serial.Stop();
+
+                Assert.Equal("0 Start upgrade...", messages.First());
+                Assert.Contains("50 Send --> erase( AA 1 )", messages);
+                Assert.Contains("100 Recv --> write( AA 2 )", messages);
+                Assert.Equal("100 Upgrade successfully.", messages.Last());
+            }
+        }
+
+        [Fact]
+        public void UpgradeStepRules()
+        {
+            using (SerialBench bench = new SerialBench(""))
+            {
+                DALRALIX_SerialPort_Ctrl serial = StartSerial(bench.Port);
+                serial.Pause();
+                Func<Action<ICommSysUpgrade>, string> run = add =>
+                {
+                    string last = null;
+                    ICommSysUpgrade upgrade = CommFactory.GetSysUpgradeInstance(serial);
+                    upgrade.BindingInvoke((percent, msg) => last = msg);
+                    add(upgrade);
+                    upgrade.Start();
+                    return last;
+                };
+                try
+                {
+                    // The expected reply is a prefix of what comes back.
+                    Assert.Equal("Upgrade successfully.", run(u => u.AddDataItemProc(new byte[] { 1, 2, 3 }, new byte[] { 1, 2 }, 3, 50)));
+                    Assert.Equal("Upgrade failed.", run(u => u.AddDataItemProc(new byte[] { 1, 2, 3 }, new byte[] { 1, 9 }, 2, 50)));
+                    // A step without expected bytes passes on any reply, unless its check says no.
+                    Assert.Equal("Upgrade successfully.", run(u => u.AddDataItemProc(new byte[] { 4, 5 }, (ushort)2, 3, 50)));
+                    Assert.Equal("Upgrade failed.", run(u => u.AddDataItemProc(new byte[] { 4, 5 }, (ushort)2, 3, 50, r => r[0] == 9)));
+                    Assert.Equal("Upgrade parameter is empty.", run(u => { }));
+                }
+                finally
+                {
+                    serial.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void CsvFileIsExportedAsTabSeparatedXls()
+        {
+            string csv = Path.Combine(TestEnv.NewTempDir(), "data.csv");
+            File.WriteAllText(csv, "A;B;\r\n1;2;\r\n3;4;\r\n");
+            Assert.True(CommUtils.AppendExcelFileData(csv, csv));
+            Assert.Equal(new[] { "A\tB\t", "1\t2\t", "3\t4\t" }, File.ReadAllLines(Path.ChangeExtension(csv, "xls")));
+
+            // Appending to an existing .xls adds rows only.
+            Assert.True(CommUtils.AppendExcelFileData(csv, csv));
+            Assert.Equal(5, File.ReadAllLines(Path.ChangeExtension(csv, "xls")).Length);
+            Assert.False(CommUtils.AppendExcelFileData(csv, csv + ".missing"));
+        }
+
+        [Fact]
+        public void ExecCmdReturnsTheOutputAndScriptInstanceStartsAProgram()
+        {
+            Environment.SetEnvironmentVariable("PATH", TestEnv.StubsDir + ":" + Environment.GetEnvironmentVariable("PATH"));
+            string output;
+            CommUtils.ExecCmd(new[] { "echo first", "echo second" }, out output);
+            Assert.Equal("first\nsecond\n", output);
+            CommUtils.ExecCmd(null, out output);
+            Assert.Equal("Parameter is empty.", output);
+
+            string marker = Path.Combine(TestEnv.NewTempDir(), "started");
+            string msg;
+            Assert.True(new CommUtils().GetScriptInstance("touch", marker, out msg));
+            Assert.Equal("OK", msg);
+            Assert.True(TestEnv.WaitFor(() => File.Exists(marker), 5000));
+        }
+    }
+}
