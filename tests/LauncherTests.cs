@@ -11,7 +11,6 @@ namespace Tests
         [Fact]
         public void DirectStartRunsTheLowSideProgramThroughTheScriptAndCloses()
         {
-            TestEnv.EnsureDisplay();
             string dir = TestEnv.NewTempDir();
             TestEnv.CopyDir(TestEnv.OutputOf("001_DalnoTia"), dir);
             string marker = Path.Combine(dir, "low started");
@@ -19,7 +18,7 @@ namespace Tests
             File.WriteAllText(conf, File.ReadAllText(conf).Replace("IsShow=true", "IsShow=false")
                 .Replace("LowParameters=LowSideStarted.txt", "LowParameters=\"" + marker + "\""));
 
-            Process app = Process.Start(new ProcessStartInfo("mono", "DalnoTia.exe") { WorkingDirectory = dir, UseShellExecute = false });
+            Process app = Process.Start(new ProcessStartInfo("xvfb-run", "-a mono DalnoTia.exe") { WorkingDirectory = dir, UseShellExecute = false });
             Assert.True(app.WaitForExit(60000), "DalnoTia did not close");
             Assert.True(TestEnv.WaitFor(() => File.Exists(marker), 5000));
         }

@@ -5,7 +5,7 @@ using System.IO;
 namespace Tests
 {
     /// <summary>
-    /// Paths of the built programs and an X display (Xvfb, started once if none is set).
+    /// Paths of the built programs, temporary folders and waiting.
     /// </summary>
     static class TestEnv
     {
@@ -37,22 +37,6 @@ namespace Tests
                 Directory.CreateDirectory(dir.Replace(from, to));
             foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
                 File.Copy(file, file.Replace(from, to), true);
-        }
-
-        private static readonly object DisplayLock = new object();
-
-        public static void EnsureDisplay()
-        {
-            lock (DisplayLock)
-            {
-                if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("DISPLAY")))
-                    return;
-                string display = ":" + (90 + Process.GetCurrentProcess().Id % 100);
-                Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", display + " -screen 0 1280x800x24") { UseShellExecute = false });
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => xvfb.Kill();
-                System.Threading.Thread.Sleep(1500);
-                Environment.SetEnvironmentVariable("DISPLAY", display);
-            }
         }
 
         public static bool WaitFor(Func<bool> condition, int ms)
