@@ -72,7 +72,10 @@ namespace SOLRAVO.Comm.Mode
 
         private Thread m_RecvThread { get; set; }
 
-        private volatile bool m_IsRecvRunning;
+        /// <summary>
+        /// Set by Stop: the receive thread ends and the port is never opened again.
+        /// </summary>
+        private volatile bool m_IsStopped;
         #endregion
 
         #region 构造
@@ -96,7 +99,6 @@ namespace SOLRAVO.Comm.Mode
             });
             ClearManualSend();
 
-            m_IsRecvRunning = true;
             m_RecvThread = new Thread(BeginRecvData);
             m_RecvThread.IsBackground = true;
             m_RecvThread.Start();
@@ -124,7 +126,7 @@ namespace SOLRAVO.Comm.Mode
         public virtual void Stop()
         {
             IsRunning = false;
-            m_IsRecvRunning = false;
+            m_IsStopped = true;
             m_AutoReset.Set();
             m_RecvThread.Join(1000);
         }
@@ -191,12 +193,16 @@ namespace SOLRAVO.Comm.Mode
 
         #region 内部方法
         /// <summary>
-        /// 打开串口，失败时记录日志
+        /// 打开串口，失败时记录日志；Stop 之后不再打开
         /// </summary>
         protected bool OpenSerialPort()
         {
             try
             {
+                if (m_IsStopped)
+                {
+                    return false;
+                }
                 if (!m_SerialPort.IsOpen)
                 {
                     m_SerialPort.Open();
@@ -224,7 +230,7 @@ namespace SOLRAVO.Comm.Mode
         private void BeginRecvData()
         {
             int lastCount = 0;
-            while (m_IsRecvRunning)
+            while (!m_IsStopped)
             {
                 Thread.Sleep(10);
                 try
