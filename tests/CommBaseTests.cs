@@ -15,24 +15,24 @@ namespace Tests
         [Fact]
         public void LogWritesLeveledLinesAndDropsThoseBelowRecordLevel()
         {
+            // Other tests log at the same time into the same file, so lines are told apart by a mark.
+            string mark = Guid.NewGuid().ToString("N");
             string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Log");
-            Log.FileNamePrefix = "unit";
             Log.RecordLevel = LOGLEVEL.INFO;
-            Log.Debug("dropped line");
-            Log.Info("kept info line");
-            Log.Error("kept error line");
-            Log.SaveLog("named.txt", "named file line", LOGLEVEL.WARNING);
+            Log.Debug("dropped line " + mark);
+            Log.Info("kept info line " + mark);
+            Log.Error("kept error line " + mark);
+            Log.SaveLog("named.txt", "named file line " + mark, LOGLEVEL.WARNING);
             Log.RecordLevel = LOGLEVEL.DEBUG;
             Thread.Sleep(1500);
 
-            string text = string.Concat(Directory.GetFiles(dir, "unit_*.txt").Select(f => File.ReadAllText(f, Encoding.Default)));
-            Assert.Contains("] [INFO] [", text);
-            Assert.Contains("] kept info line\r\n", text);
-            Assert.Contains("[ERROR]", text);
-            Assert.DoesNotContain("dropped line", text);
+            string text = string.Concat(Directory.GetFiles(dir, "log_*.txt").Select(f => File.ReadAllText(f, Encoding.Default)));
+            Assert.Matches(@"\[\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\] \[INFO\] \[.*\] kept info line " + mark + "\r\n", text);
+            Assert.Matches(@"\[ERROR\] \[.*\] kept error line " + mark, text);
+            Assert.DoesNotContain("dropped line " + mark, text);
             Assert.Contains("[WARNING]", File.ReadAllText(Path.Combine(dir, "named.txt")));
         }
-    
+
         [Fact]
         public void EventHandleDeliversOnTheSharedInstanceUnlessTheTypeIsFilteredOut()
         {
