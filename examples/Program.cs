@@ -122,6 +122,9 @@ namespace Example
                     serial.GetSendCount(), serial.GetRecvCount(), serial.GetErrorCount());
                 PrintDataSet(serial._DataSet);
             }
+            // Paused, so that no poll request shares the device's input with the manual frame.
+            serial.Pause();
+            Thread.Sleep(500);
             Console.WriteLine("manual send: ID 1, function 0x10, address 200, length 1, data 12 34");
             serial.SendData(1, 0x10, 200, 1, new byte[] { 0x12, 0x34 }, "manual", 0, 3000);
             Thread.Sleep(1000);
