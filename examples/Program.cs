@@ -38,7 +38,7 @@ namespace Example
                 case "script": return ScriptDemo(args);
                 default:
                     Console.WriteLine("usage: Example.exe log [level] | base <hex bytes> | serial <port> [sync|async] [seconds]"
-                        + " | can <id> <hex data> [baud rate] [device index] | panel"
+                        + " | can <hex id> <hex data> [baud rate] [device index] | panel"
                         + " | rtlog <port> <folder> <interval ms> <csv|xls|both> [seconds] | upgrade <port> <hex step>[=<hex reply>] ..."
                         + " | xls <csv file> | cmd <line> ... | script <program> <parameters>");
                     return 1;
@@ -140,7 +140,7 @@ namespace Example
             if (args.Length > 3) can._BaudRate = args[3];
             if (args.Length > 4) can._DeviceIndex = uint.Parse(args[4]);
             can._CommInterval = 100;
-            uint id = uint.Parse(args[1]);
+            uint id = Convert.ToUInt32(args[1], 16);
             can._RecvEvent += e => { if (e.Name == id.ToString()) PrintReply(e); };
             can.Init();
             can.Start();

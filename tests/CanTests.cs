@@ -26,16 +26,15 @@ namespace Tests
             try
             {
                 Assert.True(can.CheckState());
-                can.SendData(100, new byte[] { 0x01, 0x00, 0x04, 0xD2, 0x41 });
+                // Section "can_100" has the hexadecimal ID 0x100 (256).
+                can.SendData(0x100, new byte[] { 0x01, 0x00, 0x04, 0xD2, 0x41 });
                 Assert.True(TestEnv.WaitFor(() => can._DataSet["can_100"]["Temperature"] != null, 5000));
+                // The section's own frame (10 00 ...) comes back every interval and sets nothing.
+                Assert.True(TestEnv.WaitFor(() => { lock (frames) return frames.Count(f => f.Name == "256" && f.RecvData[0] == 0x10) > 2; }, 5000));
                 Assert.Equal(1234m, can._DataSet["can_100"]["Speed"]);
                 Assert.Equal(25m, can._DataSet["can_100"]["Temperature"]);
                 lock (frames)
-                {
-                    Assert.Contains(frames, f => f.Name == "100" && f.RecvData.SequenceEqual(new byte[] { 0x01, 0x00, 0x04, 0xD2, 0x41 }));
-                    // The section's own frame goes out every interval (its ID "100" is sent as hex).
-                    Assert.Contains(frames, f => f.Name == "256");
-                }
+                    Assert.Contains(frames, f => f.Name == "256" && f.RecvData.SequenceEqual(new byte[] { 0x01, 0x00, 0x04, 0xD2, 0x41 }));
             }
             finally
             {
@@ -89,38 +88,47 @@ namespace Tests
         }
 
         [Fact]
-        public void CanDecodingFiltersOnFunctionCodesAndStopsAtTheFirstMatchingSection()
+        public void CanDecodingMatchesHexIdsAndBothFunctionCodesAndStopsAtTheFirstMatchingSection()
         {
             Dictionary<string, CANCommDataUnit> config = SysConfigFile.ReadCan("SysConfig.conf");
             CANCommDataUnit second = new CANCommDataUnit(new CanSendParamSet { SectionName = "second", ID = "100" });
             second.RecvParamItems.Add(new CanRecvParamSet { PropName = "Raw", MethodName = "GetValue", OffSetAddr = 0, DataLen = 1 });
             config.Add("second", second);
+            CANCommDataUnit extended = new CANCommDataUnit(new CanSendParamSet { SectionName = "extended", ID = "18FF50E5" });
+            extended.RecvParamItems.Add(new CanRecvParamSet { PropName = "Raw", MethodName = "GetValue", OffSetAddr = 0, DataLen = 1 });
+            config.Add("extended", extended);
             Dictionary<string, Dictionary<string, object>> dataSet = new Dictionary<string, Dictionary<string, object>>();
             foreach (CANCommDataUnit unit in config.Values)
                 SysConfigFile.FillDataSet(dataSet, unit.SendParamItem.SectionName, unit.RecvParamItems);
             CANProtocolDataProc proc = new CANProtocolDataProc(config, new CSScriptHelper("DecodeMethods.cs"));
             proc.InitDataSet(dataSet);
 
-            // Speed needs function code 1 in the first byte or 0 in the second; Temperature has no filter.
-            VCI_CAN_OBJ frame = Frame(100, 0x02, 0x05, 0x00, 0x10, 0x30);
+            // Speed and Temperature need 01 in the first byte and 00 in the second.
+            VCI_CAN_OBJ frame = Frame(0x100, 0x02, 0x00, 0x00, 0x10, 0x30);
+            proc.UnCode(ref frame);
+            frame = Frame(0x100, 0x01, 0x05, 0x00, 0x10, 0x30);
             proc.UnCode(ref frame);
             Assert.Null(dataSet["can_100"]["Speed"]);
-            Assert.Equal(8m, dataSet["can_100"]["Temperature"]);
+            Assert.Null(dataSet["can_100"]["Temperature"]);
             Assert.Null(dataSet["second"]["Raw"]);
 
-            frame = Frame(100, 0x02, 0x00, 0x00, 0x10, 0x30);
+            frame = Frame(0x100, 0x01, 0x00, 0x00, 0x10, 0x30);
             proc.UnCode(ref frame);
             Assert.Equal(16m, dataSet["can_100"]["Speed"]);
+            Assert.Equal(8m, dataSet["can_100"]["Temperature"]);
 
-            // With only one code set there is no filter.
+            // With only one code set there is no filter; decimal 100 is another ID.
             config["can_100"].RecvParamItems[0].FuncCode2 = null;
-            frame = Frame(100, 0x02, 0x05, 0x00, 0x20, 0x30);
+            frame = Frame(0x100, 0x02, 0x05, 0x00, 0x20, 0x30);
+            proc.UnCode(ref frame);
+            Assert.Equal(32m, dataSet["can_100"]["Speed"]);
+            frame = Frame(100, 0x01, 0x00, 0x00, 0x40, 0x30);
             proc.UnCode(ref frame);
             Assert.Equal(32m, dataSet["can_100"]["Speed"]);
 
-            frame = Frame(101, 0x01, 0x00, 0x00, 0x40, 0x30);
+            frame = Frame(0x18FF50E5, 0x07);
             proc.UnCode(ref frame);
-            Assert.Equal(32m, dataSet["can_100"]["Speed"]);
+            Assert.Equal(7m, dataSet["extended"]["Raw"]);
         }
     }
 }

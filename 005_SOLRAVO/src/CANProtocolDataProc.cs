@@ -38,8 +38,7 @@ namespace SOLRAVO
         public VCI_CAN_OBJ GetReadData(CanSendParamSet sendParam)
         {
             VCI_CAN_OBJ frame = new VCI_CAN_OBJ();
-            // The send ID is parsed as hexadecimal here, while UnCode parses the same string as
-            // decimal.
+            // The send ID is parsed as hexadecimal, as UnCode parses it.
             frame.ID = Convert.ToUInt32(sendParam.ID, 16);
             frame.Data = sendParam.Data;
             frame.SendType = sendParam.SendType;
@@ -67,18 +66,17 @@ namespace SOLRAVO
             foreach (var item in m_SysConfigSets.Keys)
             {
                 CANCommDataUnit dataUnit = m_SysConfigSets[item];
-                // The ID is compared by its decimal parse; only the first matching section is
+                // The ID is compared by its hexadecimal parse; only the first matching section is
                 // decoded.
-                if (recvData.ID == Convert.ToUInt32(dataUnit.SendParamItem.ID))
+                if (recvData.ID == Convert.ToUInt32(dataUnit.SendParamItem.ID, 16))
                 {
                     foreach (var item1 in dataUnit.RecvParamItems)
                     {
                         if (item1.Enable == true)
                         {
-                            // An item is skipped only when both function codes are set and neither
-                            // byte matches; a match on one byte is enough to decode it.
+                            // With both function codes set, an item is decoded only when both bytes match.
                             if (item1.FuncCode1 != null && item1.FuncCode2 != null
-                                && recvData.Data[0] != item1.FuncCode1.Value && recvData.Data[1] != item1.FuncCode2.Value)
+                                && (recvData.Data[0] != item1.FuncCode1.Value || recvData.Data[1] != item1.FuncCode2.Value))
                             {
                                 continue;
                             }
