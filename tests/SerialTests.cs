@@ -4,6 +4,7 @@ using SOLRAVO;
 using SOLRAVO.Comm.Events;
 using SOLRAVO.Config;
 using System.Collections.Generic;
+using System.IO.Ports;
 using System.Threading;
 using Xunit;
 
@@ -71,14 +72,14 @@ namespace Tests
                     Assert.Equal("raw", replies[0].Name);
                     Assert.Equal(new byte[] { 0xAA, 0x55, 0x01 }, replies[0].RecvData);
 
-                    // ID, then function, address and length as big-endian words, data, CRC low byte first.
+                    // ID, a one-byte function, address and length as big-endian words, data, CRC low byte first.
                     serial.SendData(1, 0x10, 200, 1, new byte[] { 0x12, 0x34 }, "framed");
                     Assert.True(TestEnv.WaitFor(() => replies.Count == 2, 5000));
-                    byte[] expected = { 0x01, 0x00, 0x10, 0x00, 0xC8, 0x00, 0x01, 0x12, 0x34, 0, 0 };
+                    byte[] expected = { 0x01, 0x10, 0x00, 0xC8, 0x00, 0x01, 0x12, 0x34, 0, 0 };
                     ushort crc;
-                    CRCHelper.CalcStandardCRC(expected, 9, out crc);
-                    expected[9] = (byte)crc;
-                    expected[10] = (byte)(crc >> 8);
+                    CRCHelper.CalcStandardCRC(expected, 8, out crc);
+                    expected[8] = (byte)crc;
+                    expected[9] = (byte)(crc >> 8);
                     Assert.Equal(expected, replies[1].RecvData);
 
                     serial.DisableEvent();
@@ -118,17 +119,41 @@ namespace Tests
         }
 
         [Fact]
-        public void AsynchronousModeDecodesPushedFrames()
+        public void InitAgainBeforeStopLeavesNoPollerToReopenThePort()
+        {
+            using (SerialBench bench = new SerialBench("102=2305"))
+            {
+                DALRALIX_SerialPort_Ctrl serial = NewSerial(bench.Port);
+                SerialPort port = serial.GetSerialPort();
+                serial.Start();
+                Assert.True(TestEnv.WaitFor(() => Value(serial, "reg_100", "Voltage") != null, 10000));
+                serial.Init();
+                serial.Stop();
+                Thread.Sleep(1000);
+                Assert.False(port.IsOpen);
+            }
+        }
+
+        [Fact]
+        public void AsynchronousModeDecodesPushedFramesAndEndsAManualSendAtItsTimeout()
         {
             using (SerialBench bench = new SerialBench("101=100 102=1234 103=5 --push=100,4"))
             {
                 DALRALIX_SerialPort_Ctrl serial = NewSerial(bench.Port, DALRALIX_SerialPort_Ctrl.COMM_Mode.Asynchronous);
+                List<RecvEventArgs> replies = new List<RecvEventArgs>();
+                serial._RecvEvent += replies.Add;
                 serial.Start();
                 try
                 {
                     Assert.True(TestEnv.WaitFor(() => "123.4".Equals(string.Format("{0}", Value(serial, "reg_100", "Voltage"))), 10000));
                     Assert.Equal(0, serial.GetSendCount());
                     Assert.Null(Value(serial, "reg_0_1", "CommState"));
+
+                    // Nothing goes out, so no reply comes: the next pushed frame is decoded, not taken as the reply.
+                    serial.SendData(new byte[0], "silent", 0, 200);
+                    bench.SetRegister(102, 1000);
+                    Assert.True(TestEnv.WaitFor(() => "100.0".Equals(string.Format("{0}", Value(serial, "reg_100", "Voltage"))), 10000));
+                    Assert.Empty(replies);
                 }
                 finally
                 {

@@ -51,6 +51,11 @@ namespace SOLRAVO
             {
                 SysConfigFile.FillDataSet(dataSet, unit.SendParamItem.SectionName, unit.RecvParamItems);
             }
+            // Built once, so that a repeated Init leaves no earlier processor running.
+            if (m_DataProc != null)
+            {
+                return;
+            }
             m_DataProc = CommDataProcFactory.CreateCommDataProc(m_CommMode, dataSet, m_SysConfigSets, m_CSScriptHelper, serialPort,
                 m_CommInterval, m_RetryCount, m_CrcMode);
             m_DataProc.RecvEvent += args =>

@@ -140,12 +140,12 @@ namespace SOLRAVO.Comm.Mode
         public abstract void SendData(byte[] data, string name = "", ushort recvDataLen = 0, int timeout = -1);
 
         /// <summary>
-        /// Sends ID, then function code, address and length as big-endian words, then the data,
-        /// then the CRC low byte first, as SerialProtocolDataProc.GetReadData appends it.
+        /// Sends ID, the function code as one byte, address and length as big-endian words, then the
+        /// data, then the CRC low byte first, as SerialProtocolDataProc.GetReadData appends it.
         /// </summary>
         public void SendData(byte ID, short funcCode, short addr, short dataLen, byte[] data, string name = "", ushort recvDataLen = 0, int timeout = -1)
         {
-            List<byte> frame = new List<byte> { ID, (byte)(funcCode >> 8), (byte)funcCode, (byte)(addr >> 8), (byte)addr,
+            List<byte> frame = new List<byte> { ID, (byte)funcCode, (byte)(addr >> 8), (byte)addr,
                 (byte)(dataLen >> 8), (byte)dataLen };
             if (data != null)
             {
