@@ -39,8 +39,8 @@ namespace Example
                 default:
                     Console.WriteLine("usage: Example.exe log [level] | base <hex bytes> | serial <port> [sync|async] [seconds]"
                         + " | can <hex id> <hex data> [baud rate] [device index] | panel"
-                        + " | rtlog <port> <folder> <interval ms> <csv|xls|both> [seconds] | upgrade <port> <hex step>[=<hex reply>] ..."
-                        + " | xls <csv file> | cmd <line> ... | script <program> <parameters>");
+                        + " | rtlog <port> <folder> <interval ms> <csv|xls|both> [seconds] [runs] | upgrade <port> <hex step>[=<hex reply>]|text:<step>[=<reply>] ..."
+                        + " | xls <csv file> <xls file> | cmd <line> ... | script <program> <parameters>");
                     return 1;
             }
         }
@@ -177,12 +177,16 @@ namespace Example
             saver.AddDataItemProc("Current(A)", "reg_100", "Current");
             // Current is written only while the device reports CommState true.
             saver.AddDataItemCheckFunc("Current(A)", "reg_0_1", "CommState", v => true.Equals(v));
-            saver.Start();
-            Thread.Sleep(1000 * (args.Length > 5 ? int.Parse(args[5]) : 4));
-            saver.Stop();
+            // Each run starts and stops the same saver; every run writes a file of its own.
+            for (int run = args.Length > 6 ? int.Parse(args[6]) : 1; run > 0; run--)
+            {
+                saver.Start();
+                Thread.Sleep(1000 * (args.Length > 5 ? int.Parse(args[5]) : 4));
+                saver.Stop();
+                Thread.Sleep(600 + saver.Interval);
+            }
             serial.Stop();
-            Thread.Sleep(600);
-            foreach (string file in Directory.GetFiles(args[2], "bench *", SearchOption.AllDirectories))
+            foreach (string file in Directory.GetFiles(saver.Directorypath, "bench *", SearchOption.AllDirectories))
                 Console.WriteLine("{0}:\n{1}", file, File.ReadAllText(file));
             return 0;
         }
@@ -198,18 +202,21 @@ namespace Example
             foreach (string step in args.Skip(2))
             {
                 string[] parts = step.Split('=');
-                upgrade.AddDataItemProc(Hex(parts[0]), parts.Length > 1 ? Hex(parts[1]) : null, 3, 50, null, "step");
+                if (parts[0].StartsWith("text:"))
+                    upgrade.AddDataItemProc(parts[0].Substring(5), parts.Length > 1 ? parts[1] : null, 3, 50, null, "text step");
+                else
+                    upgrade.AddDataItemProc(Hex(parts[0]), parts.Length > 1 ? Hex(parts[1]) : null, 3, 50, null, "step");
             }
             upgrade.Start();
             serial.Stop();
             return 0;
         }
 
-        /// <summary>Turns a ';'-separated CSV file into a tab-separated .xls beside it.</summary>
+        /// <summary>Turns a ';'-separated CSV file into the named tab-separated .xls.</summary>
         static int XlsDemo(string[] args)
         {
-            bool ok = OLP_CommTools.Util.CommUtils.AppendExcelFileData(args[1], args[1]);
-            string xls = Path.ChangeExtension(args[1], "xls");
+            bool ok = OLP_CommTools.Util.CommUtils.AppendExcelFileData(args[1], args[2]);
+            string xls = Path.ChangeExtension(args[2], "xls");
             Console.WriteLine("{0}: {1}\n{2}", xls, ok, ok ? File.ReadAllText(xls) : "");
             return ok ? 0 : 1;
         }

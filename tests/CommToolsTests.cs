@@ -28,41 +28,49 @@ namespace Tests
         }
 
         [Fact]
-        public void RealTimeLoggingWritesOneHeaderAndARowPerInterval()
+        public void RealTimeLoggingWritesOneHeaderAndARowPerIntervalInEachRun()
         {
             using (SerialBench bench = new SerialBench("101=100 102=2305 103=150"))
             {
                 DALRALIX_SerialPort_Ctrl serial = StartSerial(bench.Port);
-                string dir = TestEnv.NewTempDir();
+                string prefix = "unit-" + Guid.NewGuid().ToString("N");
                 try
                 {
                     Assert.True(TestEnv.WaitFor(() => serial._DataSet["reg_100"]["Voltage"] != null, 10000));
                     IRealTimeDataSave saver = CommFactory.GetRTDataSaveInstance(serial);
-                    saver.Directorypath = dir;
+                    // No Directorypath: the files go under the parent of the program's folder.
                     saver.Interval = 200;
                     saver.FileNamePrefix = "configured";
-                    saver.AddDataItemProc("FILENAME_PREFIX", func: v => "unit");
+                    saver.AddDataItemProc("FILENAME_PREFIX", func: v => prefix);
                     saver.AddDataItemProc("Voltage", "reg_100", "Voltage", v => BaseDataConvert.ConvertData2String(v, 1, "F1"));
                     // CommState reads False (register 0 is 0), so Current's cells stay empty.
                     saver.AddDataItemCheckFunc("Current", "reg_0_1", "CommState", v => true.Equals(v));
                     saver.AddDataItemProc("Current", "reg_100", "Current");
                     saver.AddDataItemProc("Raw", "reg_100", "Current");
-                    saver.Start();
-                    Thread.Sleep(2500);
-                    saver.Stop();
+                    for (int run = 0; run < 2; run++)
+                    {
+                        saver.Start();
+                        Thread.Sleep(2500);
+                        saver.Stop();
+                        Thread.Sleep(800);
+                    }
                 }
                 finally
                 {
                     serial.Stop();
                 }
 
-                string file = Directory.GetFiles(Path.Combine(dir, "OLP-FES-DATA-LOGS")).Single();
-                Assert.StartsWith("unit ", Path.GetFileName(file));
-                Assert.EndsWith(".csv", file);
-                string[] lines = File.ReadAllLines(file);
-                Assert.Equal("Voltage;Current;Raw;", lines[0]);
-                Assert.True(lines.Length >= 4, string.Join("|", lines));
-                Assert.All(lines.Skip(1), line => Assert.Equal("230.5;;1.5;", line));
+                string dir = Path.Combine(Directory.GetParent(TestEnv.TestDir.TrimEnd('/')).FullName, "OLP-FES-DATA-LOGS");
+                string[] files = Directory.GetFiles(dir, prefix + " *");
+                Assert.Equal(2, files.Length);
+                foreach (string file in files)
+                {
+                    Assert.EndsWith(".csv", file);
+                    string[] lines = File.ReadAllLines(file);
+                    Assert.Equal("Voltage;Current;Raw;", lines[0]);
+                    Assert.True(lines.Length >= 4, string.Join("|", lines));
+                    Assert.All(lines.Skip(1), line => Assert.Equal("230.5;;1.5;", line));
+                }
             }
         }
 
@@ -129,6 +137,7 @@ namespace Tests
                     // A step without expected bytes passes on any reply, unless its check says no.
                     Assert.Equal("Upgrade successfully.", run(u => u.AddDataItemProc(new byte[] { 4, 5 }, (ushort)2, 3, 50)));
                     Assert.Equal("Upgrade failed.", run(u => u.AddDataItemProc(new byte[] { 4, 5 }, (ushort)2, 3, 50, r => r[0] == 9)));
+                    Assert.Equal("Upgrade successfully.", run(u => u.AddDataItemProc("AT+VER")));
                     Assert.Equal("Upgrade parameter is empty.", run(u => { }));
                 }
                 finally
@@ -141,15 +150,16 @@ namespace Tests
         [Fact]
         public void CsvFileIsExportedAsTabSeparatedXls()
         {
-            string csv = Path.Combine(TestEnv.NewTempDir(), "data.csv");
+            string dir = TestEnv.NewTempDir();
+            string csv = Path.Combine(dir, "data.csv"), xls = Path.Combine(dir, "out.xls");
             File.WriteAllText(csv, "A;B;\r\n1;2;\r\n3;4;\r\n");
-            Assert.True(CommUtils.AppendExcelFileData(csv, csv));
-            Assert.Equal(new[] { "A\tB\t", "1\t2\t", "3\t4\t" }, File.ReadAllLines(Path.ChangeExtension(csv, "xls")));
+            Assert.True(CommUtils.AppendExcelFileData(csv, xls));
+            Assert.Equal(new[] { "A\tB\t", "1\t2\t", "3\t4\t" }, File.ReadAllLines(xls));
 
             // Appending to an existing .xls adds rows only.
-            Assert.True(CommUtils.AppendExcelFileData(csv, csv));
-            Assert.Equal(5, File.ReadAllLines(Path.ChangeExtension(csv, "xls")).Length);
-            Assert.False(CommUtils.AppendExcelFileData(csv, csv + ".missing"));
+            Assert.True(CommUtils.AppendExcelFileData(csv, xls));
+            Assert.Equal(5, File.ReadAllLines(xls).Length);
+            Assert.False(CommUtils.AppendExcelFileData(csv + ".missing", xls));
         }
 
         [Fact]

@@ -95,7 +95,7 @@ namespace OLP_CommTools.Util
             this.m_UpgradeDataItemList.Add(Guid.NewGuid().ToString(), new UpgradeDataItem()
             {
                 SendData = Encoding.Default.GetBytes(sendData),
-                RecvData = Encoding.Default.GetBytes(recvData),
+                RecvData = recvData == null ? null : Encoding.Default.GetBytes(recvData),
                 RetryCount = retryCount,
                 TimeOut = timeOut,
                 Description = desc,

@@ -98,13 +98,13 @@ namespace OLP_CommTools.Util
         /// <returns>保存成功返回true；反之亦然</returns>
         public static bool AppendExcelFileData(string sourceFileName, string newFileName)
         {
-            if (!File.Exists(newFileName))
+            if (!File.Exists(sourceFileName))
             {
                 return false;
             }
 
             var dataTable = new DataTable(Path.GetFileNameWithoutExtension(sourceFileName)); 
-            using (var streamReader = new StreamReader(newFileName, Encoding.Default))
+            using (var streamReader = new StreamReader(sourceFileName, Encoding.Default))
             {
                 // The first line is the header, and the trailing field after the last ';' is
                 // dropped. An empty file makes ReadLine return null.
@@ -129,9 +129,8 @@ namespace OLP_CommTools.Util
                 }
             }
 
-            // The rows are read from newFileName, but the output goes beside sourceFileName with
-            // an .xls extension.
-            return ExportExcelFile(dataTable, Path.ChangeExtension(sourceFileName, "xls"), true);
+            // The rows read from sourceFileName go to newFileName with an .xls extension.
+            return ExportExcelFile(dataTable, Path.ChangeExtension(newFileName, "xls"), true);
         }
 
         /// <summary>

@@ -210,11 +210,9 @@ namespace OLP_CommTools.Util
         /// </summary>
         public void Stop()
         {
-            // The writer is nulled here, so calling Start again after Stop throws on
-            // m_CommWriteFile.Start.
+            // The writer is kept, so Start after Stop starts it again.
             m_IsRunning = false;
             m_CommWriteFile.Stop();
-            m_CommWriteFile = null;
         }
 
         /// <summary>
@@ -233,11 +231,11 @@ namespace OLP_CommTools.Util
             if (string.IsNullOrEmpty(m_Directorypath))
             {
                 m_Directorypath = AppDomain.CurrentDomain.BaseDirectory;
-                if (m_Directorypath.EndsWith(@"\"))
+                if (m_Directorypath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    m_Directorypath = m_Directorypath.Substring(0, m_Directorypath.LastIndexOf('\\'));
+                    m_Directorypath = m_Directorypath.Substring(0, m_Directorypath.LastIndexOf(Path.DirectorySeparatorChar));
                 }
-                m_Directorypath = m_Directorypath.Substring(0, m_Directorypath.LastIndexOf('\\')); //上级目录
+                m_Directorypath = m_Directorypath.Substring(0, m_Directorypath.LastIndexOf(Path.DirectorySeparatorChar)); //上级目录
             }
             // Contains is used so that a path already holding the folder name does not get it
             // appended a second time on a later run.
