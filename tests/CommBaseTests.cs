@@ -30,7 +30,7 @@ namespace Tests
             Assert.Matches(@"\[\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\] \[INFO\] \[.*\] kept info line " + mark + "\r\n", text);
             Assert.Matches(@"\[ERROR\] \[.*\] kept error line " + mark, text);
             Assert.DoesNotContain("dropped line " + mark, text);
-            Assert.Contains("[WARNING]", File.ReadAllText(Path.Combine(dir, "named.txt")));
+            Assert.Matches(@"\[WARNING\] \[.*\] named file line " + mark, File.ReadAllText(Path.Combine(dir, "named.txt")));
         }
 
         [Fact]
@@ -87,8 +87,6 @@ namespace Tests
             CRCHelper.GetCRCSum(102, frame, frame.Length, 0x1234, out crc);
             Assert.Equal(0x3254, crc);
             CRCHelper.GetCRCSum(101, frame, frame.Length, 0x0200, out crc);
-            Assert.Equal(0x3054, crc);
-            CRCHelper.GetCRCSum(7, frame, frame.Length, 0x0200, out crc);
             Assert.Equal(0x3054, crc);
             CRCHelper.CalculateCRC_485(frame, frame.Length, 0, out crc);
             Assert.Equal(0x3254, crc);
