@@ -9,12 +9,9 @@ namespace Tests
     public class LauncherTests
     {
         /// <summary>
-        /// Copies DalnoTia's folder, sets the given Config.conf keys (each line "Key=value"), and runs
-        /// DalnoTia.exe under xvfb-run while the sh script drives it through xdotool: under Mono's X11
-        /// driver each control is an X window named by its text. win waits for a visible window by
-        /// name; click clicks one. Returns the folder and what the script printed.
+        /// Copies DalnoTia's folder and sets the given Config.conf keys (each line "Key=value").
         /// </summary>
-        static string RunLauncher(string config, string script, out string output)
+        static string CopyLauncher(string config)
         {
             string dir = TestEnv.NewTempDir();
             TestEnv.CopyDir(TestEnv.OutputOf("001_DalnoTia"), dir);
@@ -23,6 +20,18 @@ namespace Tests
             foreach (string line in config.Split('\n'))
                 text = Regex.Replace(text, "(?m)^" + line.Split('=')[0] + "=.*$", line);
             File.WriteAllText(conf, text);
+            return dir;
+        }
+
+        /// <summary>
+        /// Runs DalnoTia.exe from a copy set up by CopyLauncher under xvfb-run while the sh script
+        /// drives it through xdotool: under Mono's X11 driver each control is an X window named by
+        /// its text. win waits for a visible window by name; click clicks one. Returns the folder
+        /// and what the script printed.
+        /// </summary>
+        static string RunLauncher(string config, string script, out string output)
+        {
+            string dir = CopyLauncher(config);
             File.WriteAllText(Path.Combine(dir, "run.sh"), "mono DalnoTia.exe & app=$!\n"
                 + "win() { for i in $(seq 150); do w=$(xdotool search --onlyvisible --name \"^$1$\" | head -1); [ -n \"$w\" ] && { echo $w; return; }; sleep 0.2; done; }\n"
                 + "click() { xdotool mousemove --window $1 5 5 click 1; sleep 0.5; }\n"
@@ -82,12 +91,8 @@ namespace Tests
         [Fact]
         public void DirectStartRunsTheLowSideProgramThroughTheScriptAndCloses()
         {
-            string dir = TestEnv.NewTempDir();
-            TestEnv.CopyDir(TestEnv.OutputOf("001_DalnoTia"), dir);
+            string dir = CopyLauncher("IsShow=false\nLowParameters=\"low started\"");
             string marker = Path.Combine(dir, "low started");
-            string conf = Path.Combine(dir, "Config", "Config.conf");
-            File.WriteAllText(conf, File.ReadAllText(conf).Replace("IsShow=true", "IsShow=false")
-                .Replace("LowParameters=LowSideStarted.txt", "LowParameters=\"" + marker + "\""));
 
             Process app = Process.Start(new ProcessStartInfo("xvfb-run", "-a mono DalnoTia.exe") { WorkingDirectory = dir, UseShellExecute = false });
             Assert.True(app.WaitForExit(60000), "DalnoTia did not close");
