@@ -92,6 +92,31 @@ namespace Tests
         }
 
         [Fact]
+        public void LinesAddedFromManyThreadsAtOnceAreAllWritten()
+        {
+            string file = Path.Combine(TestEnv.NewTempDir(), "threads.csv");
+            ICommWriteFile<string> writer = CommFactory.GetRTDataWriterInstance(RealTimeFileType.CSVANDXLS);
+            writer.Start();
+            // Eight threads add 15000 lines each, pausing every ten lines, over several writer passes.
+            Thread[] threads = Enumerable.Range(0, 8).Select(t => new Thread(() =>
+            {
+                for (int i = 1; i <= 15000; i++)
+                {
+                    writer.AddDataToFile(file, t + ";" + i + ";");
+                    if (i % 10 == 0)
+                        Thread.Sleep(1);
+                }
+            })).ToArray();
+            foreach (Thread thread in threads)
+                thread.Start();
+            foreach (Thread thread in threads)
+                thread.Join();
+            Func<int> count = () => File.Exists(file) ? File.ReadAllLines(file).Length : 0;
+            Assert.True(TestEnv.WaitFor(() => count() == 120000, 5000), count() + " of 120000 lines");
+            writer.Stop();
+        }
+
+        [Fact]
         public void UpgradeStepsReportProgressAndSucceedWhenTheDeviceAnswers()
         {
             using (SerialBench bench = new SerialBench(""))

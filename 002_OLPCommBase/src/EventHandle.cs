@@ -41,9 +41,9 @@ namespace OLP_CommBase
 
             // The event is raised on the shared instance, not on this object, so handlers must
             // subscribe through Instance.
-            if (m_Instance.InvokeEvent != null)
+            if (Instance.InvokeEvent != null)
             {
-                m_Instance.InvokeEvent(eType, data);
+                Instance.InvokeEvent(eType, data);
             }
         }
 

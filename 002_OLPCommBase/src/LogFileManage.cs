@@ -33,11 +33,16 @@ namespace OLP_CommBase
 
         private static LogFileManage m_Instance { get; set; }
 
+        private static readonly object m_InstanceLock = new object();
+
         public static LogFileManage GetInstance()
         {
-            if (m_Instance == null)
+            lock (m_InstanceLock)
             {
-                m_Instance = new LogFileManage();
+                if (m_Instance == null)
+                {
+                    m_Instance = new LogFileManage();
+                }
             }
 
             return m_Instance;

@@ -53,8 +53,8 @@ namespace OLP_CommBase.Base
 
         public static int ConvertData2Int(object sourceData)
         {
-            // Text that does not parse gives 0. Convert.ToInt32 rounds half to even, so 2.5
-            // becomes 2 and 3.5 becomes 4.
+            // Text that does not parse, or whose value is outside the int range, gives 0.
+            // Convert.ToInt32 rounds half to even, so 2.5 becomes 2 and 3.5 becomes 4.
             double result = 0;
             if (sourceData == null)
             {
@@ -62,7 +62,7 @@ namespace OLP_CommBase.Base
             }
 
             double.TryParse(sourceData.ToString().Trim(), out result);
-            return Convert.ToInt32(result);
+            return result >= int.MinValue && result <= int.MaxValue ? Convert.ToInt32(result) : 0;
         }
 
         public static ushort[] ConvertData2ByteArr(object sourceData)

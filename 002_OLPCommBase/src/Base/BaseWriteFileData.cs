@@ -32,6 +32,8 @@ namespace OLP_CommBase.Base
 
         static object lockObj = new object();
 
+        static object cacheLockObj = new object();
+
         protected abstract void WriteFileData(Dictionary<string, ConcurrentQueue<T>> dataList);
 
         public void SetFileSuffix(string extension)
@@ -51,8 +53,10 @@ namespace OLP_CommBase.Base
 
             try
             {
-                // TryEnter never blocks the caller. When the writer thread holds the lock, data
-                // goes to the cache dictionary, which the writer drains first on its next pass.
+                // TryEnter never waits for the writer's pass over the receive dictionary. When the
+                // lock is held, data goes to the cache dictionary, which the writer drains first
+                // on its next pass; the cache has a lock of its own, which the writer holds while
+                // it writes the cache.
                 if (Monitor.TryEnter(lockObj))
                 {
                     if (m_RecvDataList.ContainsKey(filePath))
@@ -69,15 +73,21 @@ namespace OLP_CommBase.Base
                     // catch below does not release the lock.
                     Monitor.Exit(lockObj);
                 }//if (Monitor.TryEnter(lockObj))
-                else if (m_CacheDataList.ContainsKey(filePath))
-                {
-                    m_CacheDataList[filePath].Enqueue(data);
-                }
                 else
                 {
-                    ConcurrentQueue<T> messageList = new ConcurrentQueue<T>();
-                    messageList.Enqueue(data);
-                    m_CacheDataList.Add(filePath, messageList);
+                    lock (cacheLockObj)
+                    {
+                        if (m_CacheDataList.ContainsKey(filePath))
+                        {
+                            m_CacheDataList[filePath].Enqueue(data);
+                        }
+                        else
+                        {
+                            ConcurrentQueue<T> messageList = new ConcurrentQueue<T>();
+                            messageList.Enqueue(data);
+                            m_CacheDataList.Add(filePath, messageList);
+                        }
+                    }
                 }
             }
             catch(Exception ex)
@@ -98,8 +108,14 @@ namespace OLP_CommBase.Base
             // The flag is set before the thread starts, so a second Start call returns early and
             // never creates a second writer thread.
             m_IsRunning = true;
-            m_RecvDataList.Clear();
-            m_CacheDataList.Clear();
+            lock (lockObj)
+            {
+                m_RecvDataList.Clear();
+            }
+            lock (cacheLockObj)
+            {
+                m_CacheDataList.Clear();
+            }
             m_WriteFileThread = new Thread(BeginDataProc);
             m_WriteFileThread.IsBackground = true;
             m_WriteFileThread.Start();
@@ -108,10 +124,20 @@ namespace OLP_CommBase.Base
         public virtual void Stop()
         {
             m_IsRunning = false;
-            // Any data still queued and not yet written is dropped. The thread exits on its next
-            // check of m_IsRunning.
-            m_RecvDataList.Clear();
-            m_CacheDataList.Clear();
+            // Any data still queued and not yet written is dropped. Stop waits for the thread to
+            // exit on its next check of m_IsRunning, so a following Start runs one writer alone.
+            if (m_WriteFileThread != null)
+            {
+                m_WriteFileThread.Join();
+            }
+            lock (lockObj)
+            {
+                m_RecvDataList.Clear();
+            }
+            lock (cacheLockObj)
+            {
+                m_CacheDataList.Clear();
+            }
         }
 
         private void BeginDataProc()
@@ -120,12 +146,15 @@ namespace OLP_CommBase.Base
             {
                 try
                 {
-                    // The cache dictionary is written first. A batch is cleared only after
-                    // WriteFileData returns, so items added during the write are lost with it.
+                    // The cache dictionary is written first, under its lock, so items cannot be
+                    // added between the write and Clear.
                     if (m_CacheDataList.Count > 0)
                     {
-                        WriteFileData(m_CacheDataList);
-                        m_CacheDataList.Clear();
+                        lock (cacheLockObj)
+                        {
+                            WriteFileData(m_CacheDataList);
+                            m_CacheDataList.Clear();
+                        }
                     }
                     else if (m_RecvDataList.Count > 0 && Monitor.TryEnter(lockObj))
                     {
@@ -148,8 +177,6 @@ namespace OLP_CommBase.Base
                 // Writes are batched about every 500 ms, so a file can lag its data by that much.
                 Thread.Sleep(500);
             }
-
-            m_WriteFileThread.Abort();
         }
     }
 }
