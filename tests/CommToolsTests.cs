@@ -7,6 +7,7 @@ using OLP_CommTools.Interface;
 using OLP_CommTools.Util;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -33,13 +34,13 @@ namespace Tests
             using (SerialBench bench = new SerialBench("101=100 102=2305 103=150"))
             {
                 DALRALIX_SerialPort_Ctrl serial = StartSerial(bench.Port);
-                string prefix = "unit-" + Guid.NewGuid().ToString("N");
+                string prefix = "unit-" + Guid.NewGuid().ToString("N"), emptyDir = TestEnv.NewTempDir();
                 try
                 {
                     Assert.True(TestEnv.WaitFor(() => serial._DataSet["reg_100"]["Voltage"] != null, 10000));
                     IRealTimeDataSave saver = CommFactory.GetRTDataSaveInstance(serial);
                     // No Directorypath: the files go under the parent of the program's folder.
-                    saver.Interval = 200;
+                    saver.Interval = 100;
                     saver.FileNamePrefix = "configured";
                     saver.AddDataItemProc("FILENAME_PREFIX", func: v => prefix);
                     saver.AddDataItemProc("Voltage", "reg_100", "Voltage", v => BaseDataConvert.ConvertData2String(v, 1, "F1"));
@@ -47,19 +48,25 @@ namespace Tests
                     saver.AddDataItemCheckFunc("Current", "reg_0_1", "CommState", v => true.Equals(v));
                     saver.AddDataItemProc("Current", "reg_100", "Current");
                     saver.AddDataItemProc("Raw", "reg_100", "Current");
+                    // A saver started before any item is added still runs and makes its file.
+                    IRealTimeDataSave empty = CommFactory.GetRTDataSaveInstance(serial);
+                    empty.Directorypath = emptyDir;
+                    empty.Start();
+                    // The second run starts right after the first one stops.
                     for (int run = 0; run < 2; run++)
                     {
                         saver.Start();
                         Thread.Sleep(2500);
                         saver.Stop();
-                        Thread.Sleep(800);
                     }
+                    empty.Stop();
                 }
                 finally
                 {
                     serial.Stop();
                 }
 
+                Assert.Single(Directory.GetFiles(emptyDir, "*.csv", SearchOption.AllDirectories));
                 string dir = Path.Combine(Directory.GetParent(TestEnv.TestDir.TrimEnd('/')).FullName, "OLP-FES-DATA-LOGS");
                 string[] files = Directory.GetFiles(dir, prefix + " *");
                 Assert.Equal(2, files.Length);
@@ -68,7 +75,8 @@ namespace Tests
                     Assert.EndsWith(".csv", file);
                     string[] lines = File.ReadAllLines(file);
                     Assert.Equal("Voltage;Current;Raw;", lines[0]);
-                    Assert.True(lines.Length >= 4, string.Join("|", lines));
+                    // One header, then at most one row per interval once the first second has passed.
+                    Assert.True(lines.Length >= 4 && lines.Length <= 17, string.Join("|", lines));
                     Assert.All(lines.Skip(1), line => Assert.Equal("230.5;;1.5;", line));
                 }
             }
@@ -114,6 +122,28 @@ namespace Tests
             Func<int> count = () => File.Exists(file) ? File.ReadAllLines(file).Length : 0;
             Assert.True(TestEnv.WaitFor(() => count() == 120000, 5000), count() + " of 120000 lines");
             writer.Stop();
+        }
+
+        [Fact]
+        public void EachFileGetsItsOwnHeaderAndRows()
+        {
+            string dir = TestEnv.NewTempDir();
+            foreach (RealTimeFileType type in new[] { RealTimeFileType.XLS, RealTimeFileType.CSVANDXLS })
+            {
+                string a = Path.Combine(dir, type + "-a.csv"), b = Path.Combine(dir, type + "-b.csv");
+                ICommWriteFile<string> writer = CommFactory.GetRTDataWriterInstance(type);
+                writer.Start();
+                writer.AddDataToFile(a, "A;");
+                writer.AddDataToFile(b, "B1;B2;");
+                writer.AddDataToFile(a, "1;");
+                writer.AddDataToFile(b, "2;3;");
+                Assert.True(TestEnv.WaitFor(() => new[] { a, b }.All(f => File.Exists(Path.ChangeExtension(f, "xls"))
+                    && File.ReadAllLines(Path.ChangeExtension(f, "xls")).Length == 2), 5000));
+                writer.Stop();
+                Assert.Equal(new[] { "A\t", "1\t" }, File.ReadAllLines(Path.ChangeExtension(a, "xls")));
+                Assert.Equal(new[] { "B1\tB2\t", "2\t3\t" }, File.ReadAllLines(Path.ChangeExtension(b, "xls")));
+            }
+            Assert.Equal(new[] { "B1;B2;", "2;3;" }, File.ReadAllLines(Path.Combine(dir, "CSVANDXLS-b.csv")));
         }
 
         [Fact]
@@ -185,6 +215,13 @@ namespace Tests
             Assert.True(CommUtils.AppendExcelFileData(csv, xls));
             Assert.Equal(5, File.ReadAllLines(xls).Length);
             Assert.False(CommUtils.AppendExcelFileData(csv + ".missing", xls));
+
+            // Without append, an existing .xls is written anew, header first.
+            DataTable table = new DataTable();
+            table.Columns.Add("C");
+            table.Rows.Add("5");
+            Assert.True(CommUtils.ExportExcelFile(table, xls));
+            Assert.Equal(new[] { "C\t", "5\t" }, File.ReadAllLines(xls));
         }
 
         [Fact]

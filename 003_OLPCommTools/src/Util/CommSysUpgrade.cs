@@ -45,6 +45,11 @@ namespace OLP_CommTools.Util
         private Dictionary<string, UpgradeDataItem> m_UpgradeDataItemList { get; set; }
 
         /// <summary>
+        /// 获取或者设置当前步骤的键
+        /// </summary>
+        private string m_CurrStepKey { get; set; }
+
+        /// <summary>
         /// 获取或者设置升级进度
         /// </summary>
         private float m_UpgradePercent { get; set; }
@@ -220,8 +225,9 @@ namespace OLP_CommTools.Util
 
             foreach (var key in this.m_UpgradeDataItemList.Keys)
             {
-                // The reply flag is reset per step, so a reply to an earlier step cannot pass this
-                // one.
+                // The reply flag is reset per step, and only replies named with this step's key
+                // are taken, so a reply to an earlier step cannot pass this one.
+                this.m_CurrStepKey = key;
                 this.m_RecvCmdState = false;
 
                 var item = this.m_UpgradeDataItemList[key];
@@ -298,8 +304,9 @@ namespace OLP_CommTools.Util
             if (args == null || args.RecvData == null || args.RecvData.Length == 0)
                 return;
 
-            // Replies are matched by the step key passed to SendData. Unknown names are ignored.
-            if (!this.m_UpgradeDataItemList.ContainsKey(args.Name))
+            // Replies are matched by the step key passed to SendData. Names other than the
+            // current step's are ignored.
+            if (args.Name != this.m_CurrStepKey || !this.m_UpgradeDataItemList.ContainsKey(args.Name))
                 return;
 
             var item = this.m_UpgradeDataItemList[args.Name];

@@ -35,6 +35,9 @@ namespace OLP_CommTools.Util
                 command.StartInfo.RedirectStandardOutput = true;
                 command.StartInfo.UseShellExecute = false;
                 command.Start();
+                // Stderr is drained in the background and dropped, so a command that writes a
+                // lot there cannot block on a full pipe.
+                command.BeginErrorReadLine();
 
                 foreach (var arg in args)
                 {
@@ -45,7 +48,7 @@ namespace OLP_CommTools.Util
                 command.StandardInput.WriteLine("exit");
                 command.StandardInput.AutoFlush = true;
 
-                // Only stdout is read. Stderr is redirected but never drained.
+                // Only stdout is returned.
                 outContext = command.StandardOutput.ReadToEnd();
                 command.WaitForExit();
                 command.Close();
@@ -107,8 +110,8 @@ namespace OLP_CommTools.Util
             using (var streamReader = new StreamReader(sourceFileName, Encoding.Default))
             {
                 // The first line is the header, and the trailing field after the last ';' is
-                // dropped. An empty file makes ReadLine return null.
-                var values = streamReader.ReadLine().Split(';');
+                // dropped. An empty file gives no columns.
+                var values = (streamReader.ReadLine() ?? string.Empty).Split(';');
                 for (var i = 0; i < values.Length - 1; i++)
                 {
                     dataTable.Columns.Add((values[i]));
@@ -144,9 +147,9 @@ namespace OLP_CommTools.Util
         {
             try
             {
-                // A header row is written only when the file is new. Appending to an existing file
-                // adds rows only.
-                var isFirst = File.Exists(filePath);
+                // A header row is written unless rows are appended to an existing file, which
+                // gets rows only.
+                var isFirst = isAppend && File.Exists(filePath);
                 using (StreamWriter streamWriter = new StreamWriter(filePath, isAppend,Encoding.Default))
                 {
                     var stringBuilder = new StringBuilder();
@@ -194,7 +197,8 @@ namespace OLP_CommTools.Util
         {
             try
             {
-                var isFirst = File.Exists(filePath);
+                // As above; once the stream is open, its header has been written already.
+                var isFirst = streamWriter != null || (isAppend && File.Exists(filePath));
 
                 // The caller owns the stream once it is created here and must close it. filePath
                 // is used only when the stream is first opened.

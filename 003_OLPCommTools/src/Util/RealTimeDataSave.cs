@@ -50,7 +50,7 @@ namespace OLP_CommTools.Util
         /// <summary>
         /// 需要保存的数据属性
         /// </summary>
-        private Dictionary<string, RTDataItem> m_RTDataItemList { get; set; }
+        private Dictionary<string, RTDataItem> m_RTDataItemList { get; set; } = new Dictionary<string, RTDataItem>();
 
         /// <summary>
         /// 实时数据保存接口
@@ -210,8 +210,13 @@ namespace OLP_CommTools.Util
         /// </summary>
         public void Stop()
         {
-            // The writer is kept, so Start after Stop starts it again.
+            // The writer is kept, so Start after Stop starts it again. The save thread is waited
+            // for, so it adds no row once the writer stops and a following Start runs alone.
             m_IsRunning = false;
+            if (m_SaveDataThread != null)
+            {
+                m_SaveDataThread.Join();
+            }
             m_CommWriteFile.Stop();
         }
 
@@ -244,8 +249,6 @@ namespace OLP_CommTools.Util
                 m_Directorypath = Path.Combine(m_Directorypath, DirectoryName);
             }
             BaseUtil.CreateDirectory(m_Directorypath);
-            // Unlike CreateFileTitle, this assumes at least one item has been added; an empty
-            // configuration throws here.
             if (m_RTDataItemList.ContainsKey(FILENAME_PREFIX))
             {
                 if (m_RTDataItemList[FILENAME_PREFIX].Func != null)

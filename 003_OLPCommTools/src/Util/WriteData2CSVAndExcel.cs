@@ -16,29 +16,29 @@ namespace OLP_CommTools.Util
     public class WriteData2CSVAndExcel : BaseWriteFileData<string>
     {
         /// <summary>
-        /// 获取或者设置数据缓冲
+        /// 获取或者设置数据缓冲（每个文件一个）
         /// </summary>
-        private DataTable m_TempDataTable { get; set; }
+        private Dictionary<string, DataTable> m_TempDataTableList { get; set; }
 
         /// <summary>
-        /// CSV文件流状态
+        /// CSV文件流状态（每个文件一个）
         /// </summary>
-        private StreamWriter m_StreamCSVWriter;
+        private Dictionary<string, StreamWriter> m_StreamCSVWriterList;
 
         /// <summary>
-        /// XLS文件流状态
+        /// XLS文件流状态（每个文件一个）
         /// </summary>
-        private StreamWriter m_StreamExcelWriter;
+        private Dictionary<string, StreamWriter> m_StreamExcelWriterList;
 
         /// <summary>
         /// 构造函数
         /// </summary>
         public WriteData2CSVAndExcel()
         {
-            this.m_TempDataTable = null;
+            this.m_TempDataTableList = new Dictionary<string, DataTable>();
 
-            this.m_StreamCSVWriter = null;
-            this.m_StreamExcelWriter = null;
+            this.m_StreamCSVWriterList = new Dictionary<string, StreamWriter>();
+            this.m_StreamExcelWriterList = new Dictionary<string, StreamWriter>();
         }
 
         /// <summary>
@@ -48,27 +48,24 @@ namespace OLP_CommTools.Util
         {
             base.Stop();
 
-            // The header-seeded table and both streams are reset, so the next write starts a new
-            // table.
-            if (this.m_TempDataTable != null)
+            // The header-seeded tables and all streams are reset, so the next write starts new
+            // tables.
+            foreach (var tempDataTable in this.m_TempDataTableList.Values)
             {
-                this.m_TempDataTable.Dispose();
-                this.m_TempDataTable = null;
+                tempDataTable.Dispose();
             }
+            this.m_TempDataTableList.Clear();
 
-            if (this.m_StreamCSVWriter != null)
+            foreach (var streamWriter in this.m_StreamCSVWriterList.Values.Concat(this.m_StreamExcelWriterList.Values))
             {
-                this.m_StreamCSVWriter.Close();
-                this.m_StreamCSVWriter.Dispose();
-                this.m_StreamCSVWriter = null;
+                if (streamWriter != null)
+                {
+                    streamWriter.Close();
+                    streamWriter.Dispose();
+                }
             }
-
-            if (this.m_StreamExcelWriter != null)
-            {
-                this.m_StreamExcelWriter.Close();
-                this.m_StreamExcelWriter.Dispose();
-                this.m_StreamExcelWriter = null;
-            }
+            this.m_StreamCSVWriterList.Clear();
+            this.m_StreamExcelWriterList.Clear();
         }
         /// <summary>
         /// 写数据到CSV && XLS文件
@@ -87,6 +84,12 @@ namespace OLP_CommTools.Util
                 {
                     continue;
                 }
+                // Each file key has its own table and streams, so its lines go to its own files.
+                DataTable tempDataTable;
+                StreamWriter streamCSVWriter, streamExcelWriter;
+                this.m_TempDataTableList.TryGetValue(key, out tempDataTable);
+                this.m_StreamCSVWriterList.TryGetValue(key, out streamCSVWriter);
+                this.m_StreamExcelWriterList.TryGetValue(key, out streamExcelWriter);
                 while (dataList[key].Count > 0)
                 {
                     if (!dataList[key].TryDequeue(out context))
@@ -97,51 +100,53 @@ namespace OLP_CommTools.Util
                     {
                         continue;
                     }
-                    // The CSV stream is opened from the first key only and then kept. Later keys
-                    // with other paths still write to this first file.
-                    if (this.m_StreamCSVWriter == null)
+                    // The key's CSV stream is opened on its first line and then kept.
+                    if (streamCSVWriter == null)
                     {
-                        this.m_StreamCSVWriter = new StreamWriter(Path.ChangeExtension(key, "csv"), true, Encoding.Default);
+                        streamCSVWriter = new StreamWriter(Path.ChangeExtension(key, "csv"), true, Encoding.Default);
+                        this.m_StreamCSVWriterList[key] = streamCSVWriter;
                     }
-                    this.m_StreamCSVWriter.WriteLine(context);
-                    this.m_StreamCSVWriter.Flush();
+                    streamCSVWriter.WriteLine(context);
+                    streamCSVWriter.Flush();
 
                     // The first line for a fresh table becomes its column names and is not added
                     // as a row.
-                    if (this.m_TempDataTable == null)
+                    if (tempDataTable == null)
                     {
-                        this.m_TempDataTable = new DataTable(Path.GetFileNameWithoutExtension(key));
+                        tempDataTable = new DataTable(Path.GetFileNameWithoutExtension(key));
+                        this.m_TempDataTableList[key] = tempDataTable;
                         var values = context.Split(';');
                         // The last field after the final ';' is dropped. For "a;b;" that gives two
                         // columns, a and b.
                         for (var i = 0; i < values.Length - 1; i++)
                         {
-                            this.m_TempDataTable.Columns.Add((values[i]));
+                            tempDataTable.Columns.Add((values[i]));
                         }
 
                     }
                     else
                     {
                         var values = context.Split(';');
-                        var temp = this.m_TempDataTable.NewRow();
+                        var temp = tempDataTable.NewRow();
 
                         for (var i = 0; i < values.Length - 1; i++)
                         {
                             // Extra fields beyond the header's column count are discarded.
-                            if (i >= this.m_TempDataTable.Columns.Count)
+                            if (i >= tempDataTable.Columns.Count)
                                 break;
                             temp[i] = values[i];
                         }
-                        this.m_TempDataTable.Rows.Add(temp);
+                        tempDataTable.Rows.Add(temp);
                     }
                 }
                 // The rows are cleared only on success, so a failed export is resent with the next
                 // batch.
-                if(CommUtils.ExportExcelFile(ref this.m_StreamExcelWriter, this.m_TempDataTable, 
+                if(CommUtils.ExportExcelFile(ref streamExcelWriter, tempDataTable, 
                     Path.ChangeExtension(key, "xls"), true))
                 {
-                     this.m_TempDataTable.Rows.Clear();
+                     tempDataTable.Rows.Clear();
                 }
+                this.m_StreamExcelWriterList[key] = streamExcelWriter;
             }
         }
     }

@@ -15,23 +15,23 @@ namespace OLP_CommTools.Util
     public class WriteData2Excel : BaseWriteFileData<string>
     {
         /// <summary>
-        /// 获取或者设置数据缓冲
+        /// 获取或者设置数据缓冲（每个文件一个）
         /// </summary>
-        private DataTable m_TempDataTable { get; set; }
+        private Dictionary<string, DataTable> m_TempDataTableList { get; set; }
 
         /// <summary>
-        /// 文件流状态
+        /// 文件流状态（每个文件一个）
         /// </summary>
-        private StreamWriter m_StreamWriter;
+        private Dictionary<string, StreamWriter> m_StreamWriterList;
 
         /// <summary>
         /// 构造函数
         /// </summary>
         public WriteData2Excel()
         {
-            this.m_TempDataTable = null;
+            this.m_TempDataTableList = new Dictionary<string, DataTable>();
 
-            this.m_StreamWriter = null;
+            this.m_StreamWriterList = new Dictionary<string, StreamWriter>();
         }
 
         /// <summary>
@@ -41,18 +41,21 @@ namespace OLP_CommTools.Util
         {
             base.Stop();
 
-            if (this.m_TempDataTable != null)
+            foreach (var tempDataTable in this.m_TempDataTableList.Values)
             {
-                this.m_TempDataTable.Dispose();
-                this.m_TempDataTable = null;
+                tempDataTable.Dispose();
             }
+            this.m_TempDataTableList.Clear();
 
-            if (this.m_StreamWriter != null)
+            foreach (var streamWriter in this.m_StreamWriterList.Values)
             {
-                this.m_StreamWriter.Close();
-                this.m_StreamWriter.Dispose();
-                this.m_StreamWriter = null;
+                if (streamWriter != null)
+                {
+                    streamWriter.Close();
+                    streamWriter.Dispose();
+                }
             }
+            this.m_StreamWriterList.Clear();
         }
         /// <summary>
         /// 写数据到文件
@@ -71,6 +74,11 @@ namespace OLP_CommTools.Util
                 {
                     continue;
                 }
+                // Each file key has its own table and stream, so its rows go to its own file.
+                DataTable tempDataTable;
+                StreamWriter streamWriter;
+                this.m_TempDataTableList.TryGetValue(key, out tempDataTable);
+                this.m_StreamWriterList.TryGetValue(key, out streamWriter);
                 while (dataList[key].Count > 0)
                 {
                     if (!dataList[key].TryDequeue(out context))
@@ -82,42 +90,44 @@ namespace OLP_CommTools.Util
                         continue;
                     }
 
-                    // The first line becomes the column names and is never written as a row here.
-                    // The table is then shared by every key until Stop.
-                    if (this.m_TempDataTable == null)
+                    // The key's first line becomes the column names and is never written as a row
+                    // here. The table is then kept for that key until Stop.
+                    if (tempDataTable == null)
                     {
-                        this.m_TempDataTable = new DataTable(Path.GetFileNameWithoutExtension(key));
+                        tempDataTable = new DataTable(Path.GetFileNameWithoutExtension(key));
+                        this.m_TempDataTableList[key] = tempDataTable;
                         var values = context.Split(';');
                         for (var i = 0; i < values.Length - 1; i++)
                         {
-                            this.m_TempDataTable.Columns.Add((values[i]));
+                            tempDataTable.Columns.Add((values[i]));
                         }
                     }
                     else
                     {
                         var values = context.Split(';');
-                        var temp = this.m_TempDataTable.NewRow();
+                        var temp = tempDataTable.NewRow();
 
                         // Like the header, the last split field is skipped, so lines must end with
                         // ';'.
                         for (var i = 0; i < values.Length - 1; i++)
                         {
-                            if (i >= this.m_TempDataTable.Columns.Count)
+                            if (i >= tempDataTable.Columns.Count)
                                 break;
                             temp[i] = values[i];
                         }
-                        this.m_TempDataTable.Rows.Add(temp);
+                        tempDataTable.Rows.Add(temp);
                     }
                 }
-                // The stream is kept open across calls. The header is written only when the file
-                // did not exist before this call.
-                if (CommUtils.ExportExcelFile(ref this.m_StreamWriter, this.m_TempDataTable, 
+                // The key's stream is kept open across calls. The header is written only when the
+                // file did not exist before this call.
+                if (CommUtils.ExportExcelFile(ref streamWriter, tempDataTable, 
                     Path.ChangeExtension(key, "xls"), true))
                 {
                     // If the export fails, the rows stay and are exported again with the next
                     // batch.
-                    this.m_TempDataTable.Rows.Clear();
+                    tempDataTable.Rows.Clear();
                 }
+                this.m_StreamWriterList[key] = streamWriter;
             }
         }
     }
