@@ -82,6 +82,13 @@ namespace Tests
             proc.UnCode(Reply(3, 0, 100), m_Config["reg_100"]);
             Assert.Null(m_DataSet["reg_100"]["Voltage"]);
 
+            // A byte count of 10 in a 13-byte frame leaves no room for a CRC: decoded unchecked.
+            byte[] longCount = good.Take(11).Concat(new byte[] { 0, 0 }).ToArray();
+            longCount[2] = 10;
+            proc.UnCode(longCount, m_Config["reg_100"]);
+            Assert.Equal(230.5m, m_DataSet["reg_100"]["Voltage"]);
+            m_DataSet["reg_100"]["Voltage"] = null;
+
             proc.UnCode(good, m_Config["reg_100"]);
             Assert.Equal(230.5m, m_DataSet["reg_100"]["Voltage"]);
         }

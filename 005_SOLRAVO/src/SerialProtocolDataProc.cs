@@ -139,8 +139,9 @@ namespace SOLRAVO
             if (dataUnit.SendParamItem.AddCRC != null && dataUnit.SendParamItem.AddCRC == true)
             {
                 // The CRC is checked only when the frame is long enough for header, payload and
-                // CRC (DataLen*2 + 5 bytes); a shorter frame skips the check and is still decoded.
-                if (dataUnit.SendParamItem.AddCRC == true && recvData.Length >= (dataUnit.SendParamItem.DataLen * 2 + 5))
+                // CRC (the reply's byte count + 5 bytes); a shorter frame skips the check and is
+                // still decoded.
+                if (dataUnit.SendParamItem.AddCRC == true && recvData.Length >= (recvData[2] + 5))
                 { 
                     int dataLen = recvData[2 ];
                     ushort crcData = 0;
