@@ -119,7 +119,7 @@ namespace Tests
         }
 
         [Fact]
-        public void InitAgainBeforeStopLeavesNoPollerToReopenThePort()
+        public void InitAgainBeforeStopOrDisposeWithoutStopLeavesThePortClosed()
         {
             using (SerialBench bench = new SerialBench("102=2305"))
             {
@@ -129,6 +129,15 @@ namespace Tests
                 Assert.True(TestEnv.WaitFor(() => Value(serial, "reg_100", "Voltage") != null, 10000));
                 serial.Init();
                 serial.Stop();
+                Thread.Sleep(1000);
+                Assert.False(port.IsOpen);
+
+                serial.Init();
+                port = serial.GetSerialPort();
+                serial.Start();
+                Assert.True(TestEnv.WaitFor(() => port.IsOpen, 5000));
+                serial.Dispose();
+                Assert.False(serial.CheckState());
                 Thread.Sleep(1000);
                 Assert.False(port.IsOpen);
             }

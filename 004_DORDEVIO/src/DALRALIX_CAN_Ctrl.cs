@@ -283,8 +283,7 @@ namespace DORDEVIO
                 // here.
                 m_CANDataProc.Init(_DataSet);
 
-                // Each call adds one more handler, so calling Init again without Stop in between
-                // makes every received frame raise _RecvEvent once more per extra call.
+                // The handler is added once, however often Init runs without Stop.
                 InitEvents();
             }
             catch (Exception ex)
@@ -365,6 +364,7 @@ namespace DORDEVIO
         /// </summary>
         private void InitEvents()
         {
+            m_CANDataProc.RecvEvent -= m_CANDataProc_RecvEvent;
             m_CANDataProc.RecvEvent += m_CANDataProc_RecvEvent;
         }
         
@@ -391,6 +391,11 @@ namespace DORDEVIO
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            // A component disposed while running stops its processor.
+            if (disposing)
+            {
+                Stop();
             }
             base.Dispose(disposing);
         }

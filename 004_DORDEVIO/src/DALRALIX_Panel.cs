@@ -183,8 +183,10 @@ namespace DORDEVIO
         {
             base.OnPaint(e);
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;
-            LinearGradientBrush brush = new LinearGradientBrush(ClientRectangle, this.startColor, this.endColor, this.angle);
-            e.Graphics.FillRectangle(brush, ClientRectangle);
+            using (LinearGradientBrush brush = new LinearGradientBrush(ClientRectangle, this.startColor, this.endColor, this.angle))
+            {
+                e.Graphics.FillRectangle(brush, ClientRectangle);
+            }
             // Inset by half a pixel so the antialiased border runs along pixel centres; a 100 by
             // 50 panel gives 0.5, 0.5, 98.5, 48.5.
             RectangleF rectF = new RectangleF((float)0.5f, (float)0.5f, (float)(Width - 1.5f), (float)(Height - 1.5f));

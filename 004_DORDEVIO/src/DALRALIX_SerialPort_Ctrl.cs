@@ -328,8 +328,7 @@ namespace DORDEVIO
 
                 m_SerialPort.ReadBufferSize = _ReadBufferSize;
               
-                // Each call adds one more handler, so repeating Init without Stop makes every
-                // receive raise _RecvEvent once more per extra call.
+                // The handler is added once, however often Init runs without Stop.
                 InitEvents();
                 
             }
@@ -530,6 +529,7 @@ namespace DORDEVIO
         /// </summary>
         private void InitEvents()
         {
+            m_CommDataProc.RecvEvent -= m_CommDataProc_RecvEvent;
             m_CommDataProc.RecvEvent += m_CommDataProc_RecvEvent;
 
         }
@@ -557,6 +557,11 @@ namespace DORDEVIO
             if (disposing && components != null)
             {
                 components.Dispose();
+            }
+            // A component disposed while running releases its processor and port.
+            if (disposing)
+            {
+                Stop();
             }
             base.Dispose(disposing);
         }

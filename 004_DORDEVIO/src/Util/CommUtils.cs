@@ -15,19 +15,24 @@ namespace DORDEVIO.Util
         {
             int rightMargin = 2;
             g.SmoothingMode = SmoothingMode.AntiAlias;
-            LinearGradientBrush brush = new LinearGradientBrush(rectangle, begin_color, end_color, LinearGradientMode.Vertical);
-            // With cusp, the body stops 10 px short and a triangle points right: width 100 gives a
-            // body edge at 90, a triangle base at 88 and the tip at 100.
-            if (cusp)
+            using (LinearGradientBrush brush = new LinearGradientBrush(rectangle, begin_color, end_color, LinearGradientMode.Vertical))
             {
-                rightMargin = 10;
-                PointF point1 = new PointF((float)(rectangle.Width - 12), (float)(rectangle.Y + 10));
-                PointF point2 = new PointF((float)(rectangle.Width - 12), (float)(rectangle.Y + 30));
-                PointF point3 = new PointF((float)rectangle.Width, (float)(rectangle.Y + 20));
-                PointF[] points = new PointF[] { point1, point2, point3 };
-                g.FillPolygon(brush, points);
+                // With cusp, the body stops 10 px short and a triangle points right: width 100 gives a
+                // body edge at 90, a triangle base at 88 and the tip at 100.
+                if (cusp)
+                {
+                    rightMargin = 10;
+                    PointF point1 = new PointF((float)(rectangle.Width - 12), (float)(rectangle.Y + 10));
+                    PointF point2 = new PointF((float)(rectangle.Width - 12), (float)(rectangle.Y + 30));
+                    PointF point3 = new PointF((float)rectangle.Width, (float)(rectangle.Y + 20));
+                    PointF[] points = new PointF[] { point1, point2, point3 };
+                    g.FillPolygon(brush, points);
+                }
+                using (GraphicsPath path = DrawRoundRect(rectangle.X, rectangle.Y, rectangle.Width - rightMargin, rectangle.Height - 1, _radius))
+                {
+                    g.FillPath(brush, path);
+                }
             }
-            g.FillPath(brush, DrawRoundRect(rectangle.X, rectangle.Y, rectangle.Width - rightMargin, rectangle.Height - 1, _radius));
         }
 
         /// <summary>
