@@ -83,8 +83,8 @@ static void add_name(char *out, int size, long *used, const char *b, long n)
     out[*used] = 0;
 }
 
-long GetPrivateProfileString(const char *section, const char *key, const char *def,
-                             char *out, int size, const char *path)
+unsigned GetPrivateProfileString(const char *section, const char *key, const char *def,
+                                 char *out, int size, const char *path)
 {
     long len, used = 0;
     char *text = read_file(path, &len);
@@ -114,7 +114,7 @@ long GetPrivateProfileString(const char *section, const char *key, const char *d
     return used;
 }
 
-long WritePrivateProfileString(const char *section, const char *key, const char *value, const char *path)
+int WritePrivateProfileString(const char *section, const char *key, const char *value, const char *path)
 {
     long len;
     char *text = read_file(path, &len);

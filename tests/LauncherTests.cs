@@ -92,11 +92,13 @@ namespace Tests
         public void DirectStartRunsTheLowSideProgramThroughTheScriptAndCloses()
         {
             string dir = CopyLauncher("IsShow=false\nLowParameters=\"low started\"");
-            string marker = Path.Combine(dir, "low started");
-
-            Process app = Process.Start(new ProcessStartInfo("xvfb-run", "-a mono DalnoTia.exe") { WorkingDirectory = dir, UseShellExecute = false });
-            Assert.True(app.WaitForExit(60000), "DalnoTia did not close");
-            Assert.True(TestEnv.WaitFor(() => File.Exists(marker), 5000));
+            // From its folder, then from another one: the program starts in the current folder.
+            foreach (string cwd in new[] { dir, TestEnv.NewTempDir() })
+            {
+                Process app = Process.Start(new ProcessStartInfo("xvfb-run", "-a mono " + Path.Combine(dir, "DalnoTia.exe")) { WorkingDirectory = cwd, UseShellExecute = false });
+                Assert.True(app.WaitForExit(60000), "DalnoTia did not close");
+                Assert.True(TestEnv.WaitFor(() => File.Exists(Path.Combine(cwd, "low started")), 5000));
+            }
         }
 
         [Fact]

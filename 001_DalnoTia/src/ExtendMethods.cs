@@ -43,7 +43,8 @@ namespace DalnoTia
         /// </summary>
         public void LoadAssembly()
         {
-             string path = Path.Combine(Directory.GetCurrentDirectory(), "External", "Dll");
+            // The program's folder, like Config.conf, so a start from another folder finds it too.
+            string path = Path.Combine(Application.StartupPath, "External", "Dll");
             if (!Directory.Exists(path))
                 return;
 
@@ -66,7 +67,7 @@ namespace DalnoTia
         {
             if (this.m_Assembly == null)
             {
-                string path = Path.Combine(Directory.GetCurrentDirectory(), "External", "Dll", "OLP_CommBase.dll");
+                string path = Path.Combine(Application.StartupPath, "External", "Dll", "OLP_CommBase.dll");
                 if (!File.Exists(path))
                     return;
                 this.m_Assembly = Assembly.LoadFrom(path);
@@ -77,7 +78,7 @@ namespace DalnoTia
             Type type = this.m_Assembly.GetType($"OLP_CommBase.Util.CSScriptHelper");
             if (type == null)
                 return;
-            object obj = type.GetConstructor(new Type[] { typeof(string) }).Invoke(new object[] { "ExtendMethods.cs" });
+            object obj = type.GetConstructor(new Type[] { typeof(string) }).Invoke(new object[] { Path.Combine(Application.StartupPath, "Config", "ExtendMethods.cs") });
             MethodInfo methodInfo = type.GetMethod("Execute", new Type[] { typeof(string), typeof(string), typeof(object[]) });
             methodInfo.Invoke(obj, new object[] { "ExecMethods", "ExecApp", new object[] { exeName, paramsters } });
             return;

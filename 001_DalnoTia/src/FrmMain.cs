@@ -218,7 +218,7 @@ namespace DalnoTia
                 return false;
             }
 
-            filePath = Path.Combine(Directory.GetCurrentDirectory(), "Resources", fileName);
+            filePath = Path.Combine(Application.StartupPath, "Resources", fileName);
             return File.Exists(filePath);
         }
         #endregion

@@ -9,8 +9,11 @@ namespace DalnoTia.Util
         /// </summary>
         public static string Encrypt_32(string input)
         {
-            System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
-            byte[] data = md5.ComputeHash(Encoding.Default.GetBytes(input));
+            byte[] data;
+            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+            {
+                data = md5.ComputeHash(Encoding.Default.GetBytes(input));
+            }
             StringBuilder stringBuilder = new StringBuilder();
             for (int i = 0; i < data.Length; i++)
             {
