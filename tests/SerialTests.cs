@@ -48,6 +48,19 @@ namespace Tests
 
                     bench.SetRegister(102, 2200);
                     Assert.True(TestEnv.WaitFor(() => "220.0".Equals(string.Format("{0}", Value(serial, "reg_100", "Voltage"))), 10000));
+
+                    // After Pause and Start one thread polls, no faster than before.
+                    int sent = serial.GetSendCount();
+                    Thread.Sleep(2000);
+                    int onePoller = serial.GetSendCount() - sent;
+                    for (int i = 0; i < 3; i++)
+                    {
+                        serial.Pause();
+                        serial.Start();
+                    }
+                    sent = serial.GetSendCount();
+                    Thread.Sleep(2000);
+                    Assert.True(serial.GetSendCount() - sent < onePoller * 1.5, (serial.GetSendCount() - sent) + " sent, one poller sent " + onePoller);
                 }
                 finally
                 {

@@ -99,6 +99,14 @@ namespace SOLRAVO.Comm.Mode
         /// </summary>
         private void CommStart()
         {
+            // A poll thread left by Pause or an earlier Start ends before the next one starts, so
+            // only one thread polls.
+            if (m_CommunicationThread != null && m_CommunicationThread.IsAlive)
+            {
+                IsRunning = false;
+                m_AutoReset.Set();
+                m_CommunicationThread.Join();
+            }
             IsRunning = true;
 
             //协议解析
