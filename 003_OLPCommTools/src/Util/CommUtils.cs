@@ -64,8 +64,9 @@ namespace OLP_CommTools.Util
         /// <returns>返回执行结果</returns>
         public bool GetScriptInstance(string exeName, string paramsters, out string msg)
         {
-            // The dll is looked up in the current working directory, not the application folder.
-            var dllFile = Path.Combine(Directory.GetCurrentDirectory(), "OLP_CommBase.dll");
+            // The dll and the script are looked up in the application folder, whatever the current
+            // working directory.
+            var dllFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OLP_CommBase.dll");
             if (!File.Exists(dllFile))
             {
                 msg = "OLP_CommBase.dll not found.";
@@ -84,7 +85,7 @@ namespace OLP_CommTools.Util
 
             var cctor = type.GetConstructor(new Type[] { typeof(string) });
 
-            var act = cctor.Invoke(new object[] { "ExtendMethods.cs" });
+            var act = cctor.Invoke(new object[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "ExtendMethods.cs") });
 
             var by = type.GetMethod("Execute", new Type[] { typeof(string), typeof(string), typeof(object[]) });
 
