@@ -195,8 +195,14 @@ namespace DORDEVIO
                 using (Pen pen = new Pen(this.borderColor, (float)this.borderSize))
                 {
                     // The region clips the control, including its children and mouse hits, to the
-                    // rounded outline; the part of the border outside the path is clipped too.
+                    // rounded outline; the part of the border outside the path is clipped too. The
+                    // region of the previous paint is released.
+                    Region oldRegion = Region;
                     Region = new Region(path);
+                    if (oldRegion != null)
+                    {
+                        oldRegion.Dispose();
+                    }
                     e.Graphics.DrawPath(pen, path);
                 }
             }
