@@ -14,7 +14,7 @@ namespace Tests
         static string CopyLauncher(string config)
         {
             string dir = TestEnv.NewTempDir();
-            TestEnv.CopyDir(TestEnv.OutputOf("001_DalnoTia"), dir);
+            TestEnv.CopyDir(TestEnv.OutputOf("DalnoTia"), dir);
             string conf = Path.Combine(dir, "Config", "Config.conf");
             string text = File.ReadAllText(conf);
             foreach (string line in config.Split('\n'))

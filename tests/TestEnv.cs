@@ -11,7 +11,7 @@ namespace Tests
     {
         public static readonly string TestDir = AppDomain.CurrentDomain.BaseDirectory;
 
-        /// <summary>Output folder of a project built beside the tests, e.g. "001_DalnoTia".</summary>
+        /// <summary>Output folder of a project built beside the tests, e.g. "DalnoTia".</summary>
         public static string OutputOf(string folder)
         {
             DirectoryInfo net48 = new DirectoryInfo(TestDir.TrimEnd('/'));
