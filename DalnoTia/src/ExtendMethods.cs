@@ -1,4 +1,3 @@
-using DalnoTia.Util;
 using System;
 using System.IO;
 using System.Reflection;
@@ -16,8 +15,7 @@ namespace DalnoTia
         #endregion
 
         #region 单例模式
-        private static ExtendMethods m_Instance1;
-        private static ExtendMethods m_Instance { get => m_Instance1; set => m_Instance1 = value; }
+        private static ExtendMethods m_Instance { get; set; }
 
         public static ExtendMethods Instance
         {
@@ -63,7 +61,7 @@ namespace DalnoTia
         /// <summary>
         /// 执行外部程序
         /// </summary>
-        public void ExecApp(string exeName, string paramsters)
+        public void ExecApp(string exeName, string parameters)
         {
             if (this.m_Assembly == null)
             {
@@ -75,12 +73,12 @@ namespace DalnoTia
 
 
             // 执行Exe
-            Type type = this.m_Assembly.GetType($"OLP_CommBase.Util.CSScriptHelper");
+            Type type = this.m_Assembly.GetType("OLP_CommBase.Util.CSScriptHelper");
             if (type == null)
                 return;
             object obj = type.GetConstructor(new Type[] { typeof(string) }).Invoke(new object[] { Path.Combine(Application.StartupPath, "Config", "ExtendMethods.cs") });
             MethodInfo methodInfo = type.GetMethod("Execute", new Type[] { typeof(string), typeof(string), typeof(object[]) });
-            methodInfo.Invoke(obj, new object[] { "ExecMethods", "ExecApp", new object[] { exeName, paramsters } });
+            methodInfo.Invoke(obj, new object[] { "ExecMethods", "ExecApp", new object[] { exeName, parameters } });
             return;
         }
         #endregion

@@ -9,14 +9,14 @@ namespace DalnoTia
 
         private System.Windows.Forms.Label lbl_HeightText;
         private System.Windows.Forms.Label lbl_LowText;
-        private System.Windows.Forms.Button btn_HeightGuess;
+        private System.Windows.Forms.Button btn_HeightGuest;
         private System.Windows.Forms.TextBox tbx_HeightPwd;
         private System.Windows.Forms.Button btn_HeightOperator;
         private System.Windows.Forms.PictureBox pbx_HeightImg;
         private System.Windows.Forms.PictureBox pbx_LowImg;
         private System.Windows.Forms.PictureBox pbx_Logo;
         private System.Windows.Forms.TextBox tbx_LowPwd;
-        private System.Windows.Forms.Button btn_LowGuess;
+        private System.Windows.Forms.Button btn_LowGuest;
         private System.Windows.Forms.Button btn_LowOperator;
 
         /// <summary>
@@ -43,14 +43,14 @@ namespace DalnoTia
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FrmMain));
             this.lbl_HeightText = new System.Windows.Forms.Label();
             this.lbl_LowText = new System.Windows.Forms.Label();
-            this.btn_HeightGuess = new System.Windows.Forms.Button();
+            this.btn_HeightGuest = new System.Windows.Forms.Button();
             this.tbx_HeightPwd = new System.Windows.Forms.TextBox();
             this.btn_HeightOperator = new System.Windows.Forms.Button();
             this.pbx_HeightImg = new System.Windows.Forms.PictureBox();
             this.pbx_LowImg = new System.Windows.Forms.PictureBox();
             this.pbx_Logo = new System.Windows.Forms.PictureBox();
             this.tbx_LowPwd = new System.Windows.Forms.TextBox();
-            this.btn_LowGuess = new System.Windows.Forms.Button();
+            this.btn_LowGuest = new System.Windows.Forms.Button();
             this.btn_LowOperator = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.pbx_HeightImg)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pbx_LowImg)).BeginInit();
@@ -79,18 +79,18 @@ namespace DalnoTia
             this.lbl_LowText.Text = "LOW VOLTAGE";
             this.lbl_LowText.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
             // 
-            // btn_HeightGuess
+            // btn_HeightGuest
             // 
-            this.btn_HeightGuess.BackColor = System.Drawing.SystemColors.ButtonHighlight;
-            this.btn_HeightGuess.Font = new System.Drawing.Font("Arial", 12.5F);
-            this.btn_HeightGuess.ForeColor = System.Drawing.SystemColors.ActiveBorder;
-            this.btn_HeightGuess.Location = new System.Drawing.Point(673, 405);
-            this.btn_HeightGuess.Margin = new System.Windows.Forms.Padding(4, 5, 4, 5);
-            this.btn_HeightGuess.Name = "btn_HeightGuess";
-            this.btn_HeightGuess.Size = new System.Drawing.Size(325, 55);
-            this.btn_HeightGuess.TabIndex = 245;
-            this.btn_HeightGuess.Text = "USER FREE ACCESS";
-            this.btn_HeightGuess.UseVisualStyleBackColor = false;
+            this.btn_HeightGuest.BackColor = System.Drawing.SystemColors.ButtonHighlight;
+            this.btn_HeightGuest.Font = new System.Drawing.Font("Arial", 12.5F);
+            this.btn_HeightGuest.ForeColor = System.Drawing.SystemColors.ActiveBorder;
+            this.btn_HeightGuest.Location = new System.Drawing.Point(673, 405);
+            this.btn_HeightGuest.Margin = new System.Windows.Forms.Padding(4, 5, 4, 5);
+            this.btn_HeightGuest.Name = "btn_HeightGuest";
+            this.btn_HeightGuest.Size = new System.Drawing.Size(325, 55);
+            this.btn_HeightGuest.TabIndex = 245;
+            this.btn_HeightGuest.Text = "USER FREE ACCESS";
+            this.btn_HeightGuest.UseVisualStyleBackColor = false;
             // 
             // tbx_HeightPwd
             // 
@@ -159,18 +159,18 @@ namespace DalnoTia
             this.tbx_LowPwd.Size = new System.Drawing.Size(325, 41);
             this.tbx_LowPwd.TabIndex = 240;
             // 
-            // btn_LowGuess
+            // btn_LowGuest
             // 
-            this.btn_LowGuess.BackColor = System.Drawing.SystemColors.ButtonHighlight;
-            this.btn_LowGuess.Font = new System.Drawing.Font("Arial", 12.5F);
-            this.btn_LowGuess.ForeColor = System.Drawing.SystemColors.ActiveBorder;
-            this.btn_LowGuess.Location = new System.Drawing.Point(143, 405);
-            this.btn_LowGuess.Margin = new System.Windows.Forms.Padding(4, 5, 4, 5);
-            this.btn_LowGuess.Name = "btn_LowGuess";
-            this.btn_LowGuess.Size = new System.Drawing.Size(325, 55);
-            this.btn_LowGuess.TabIndex = 237;
-            this.btn_LowGuess.Text = "USER FREE ACCESS";
-            this.btn_LowGuess.UseVisualStyleBackColor = false;
+            this.btn_LowGuest.BackColor = System.Drawing.SystemColors.ButtonHighlight;
+            this.btn_LowGuest.Font = new System.Drawing.Font("Arial", 12.5F);
+            this.btn_LowGuest.ForeColor = System.Drawing.SystemColors.ActiveBorder;
+            this.btn_LowGuest.Location = new System.Drawing.Point(143, 405);
+            this.btn_LowGuest.Margin = new System.Windows.Forms.Padding(4, 5, 4, 5);
+            this.btn_LowGuest.Name = "btn_LowGuest";
+            this.btn_LowGuest.Size = new System.Drawing.Size(325, 55);
+            this.btn_LowGuest.TabIndex = 237;
+            this.btn_LowGuest.Text = "USER FREE ACCESS";
+            this.btn_LowGuest.UseVisualStyleBackColor = false;
             // 
             // btn_LowOperator
             // 
@@ -193,14 +193,14 @@ namespace DalnoTia
             this.ClientSize = new System.Drawing.Size(1146, 720);
             this.Controls.Add(this.lbl_HeightText);
             this.Controls.Add(this.lbl_LowText);
-            this.Controls.Add(this.btn_HeightGuess);
+            this.Controls.Add(this.btn_HeightGuest);
             this.Controls.Add(this.tbx_HeightPwd);
             this.Controls.Add(this.btn_HeightOperator);
             this.Controls.Add(this.pbx_HeightImg);
             this.Controls.Add(this.pbx_LowImg);
             this.Controls.Add(this.pbx_Logo);
             this.Controls.Add(this.tbx_LowPwd);
-            this.Controls.Add(this.btn_LowGuess);
+            this.Controls.Add(this.btn_LowGuest);
             this.Controls.Add(this.btn_LowOperator);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));

@@ -81,7 +81,7 @@ namespace DalnoTia
                 pbx_HeightImg.Visible = false;
                 lbl_HeightText.Visible = false;
 
-                btn_HeightGuess.Visible = false;
+                btn_HeightGuest.Visible = false;
                 btn_HeightOperator.Visible = false;
 
                 tbx_HeightPwd.Visible = false;
@@ -89,7 +89,7 @@ namespace DalnoTia
                 pbx_LowImg.Location = new Point(this.Width / 2 - pbx_LowImg.Width / 2, pbx_LowImg.Location.Y);
                 lbl_LowText.Location = new Point(this.Width / 2 - lbl_LowText.Width / 2, lbl_LowText.Location.Y);
 
-                btn_LowGuess.Location = new Point(this.Width / 2 - btn_LowGuess.Width / 2, btn_LowGuess.Location.Y);
+                btn_LowGuest.Location = new Point(this.Width / 2 - btn_LowGuest.Width / 2, btn_LowGuest.Location.Y);
                 btn_LowOperator.Location = new Point(this.Width / 2 - btn_LowOperator.Width / 2, btn_LowOperator.Location.Y);
 
                 tbx_LowPwd.Location = new Point(this.Width / 2 - tbx_LowPwd.Width / 2, tbx_LowPwd.Location.Y);
@@ -104,15 +104,15 @@ namespace DalnoTia
                 tbx_LowPwd.Visible = false;
                 tbx_HeightPwd.Visible = false;
 
-                btn_LowGuess.Location = new Point(btn_LowGuess.Location.X, btn_LowGuess.Location.Y + 20);
-                btn_HeightGuess.Location = new Point(btn_HeightGuess.Location.X, btn_HeightGuess.Location.Y + 20);
+                btn_LowGuest.Location = new Point(btn_LowGuest.Location.X, btn_LowGuest.Location.Y + 20);
+                btn_HeightGuest.Location = new Point(btn_HeightGuest.Location.X, btn_HeightGuest.Location.Y + 20);
 
                 this.Height -= 50;
             }
             else
             {
-                btn_LowGuess.Visible = false;
-                btn_HeightGuess.Visible = false;
+                btn_LowGuest.Visible = false;
+                btn_HeightGuest.Visible = false;
 
                 btn_LowOperator.Location = new Point(btn_LowOperator.Location.X, btn_LowOperator.Location.Y - 20);
                 btn_HeightOperator.Location = new Point(btn_HeightOperator.Location.X, btn_HeightOperator.Location.Y - 20);
@@ -231,8 +231,8 @@ namespace DalnoTia
         {
             this.Load += new EventHandler(FrmMain_Load);
 
-            this.btn_LowGuess.Click += new EventHandler(Btn_LowGuess_Click);
-            this.btn_HeightGuess.Click += new EventHandler(Btn_HeightGuess_Click);
+            this.btn_LowGuest.Click += new EventHandler(Btn_LowGuest_Click);
+            this.btn_HeightGuest.Click += new EventHandler(Btn_HeightGuest_Click);
 
             this.btn_LowOperator.Click += new EventHandler(Btn_LowOperator_Click);
             this.btn_HeightOperator.Click += new EventHandler(Btn_HeightOperator_Click);
@@ -349,14 +349,14 @@ namespace DalnoTia
             return;
         }
 
-        private void Btn_HeightGuess_Click(object sender,EventArgs e)
+        private void Btn_HeightGuest_Click(object sender,EventArgs e)
         {
             ExtendMethods.Instance.ExecApp(m_HeightExePath, m_HeightParameters);
 
             this.Close();
         }
 
-        private void Btn_LowGuess_Click(object sender, EventArgs e)
+        private void Btn_LowGuest_Click(object sender, EventArgs e)
         {
             ExtendMethods.Instance.ExecApp(m_LowExePath, m_LowParameters);
 

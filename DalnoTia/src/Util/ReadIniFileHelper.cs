@@ -21,12 +21,7 @@ namespace DalnoTia.Util
         [DllImport("kernel32", EntryPoint = "GetPrivateProfileString", CharSet = CharSet.Ansi)]
         private static extern uint GetPrivateProfileStringA(string section, string key, string def, byte[] retVal, int size, string filePath);
 
-        private string m;
-        private String filePath
-        {
-            get { return m; }
-            set { m = value; }
-        }
+        private string filePath { get; set; }
 
         public ReadIniFileHelper(string fileName)
         {
@@ -146,11 +141,7 @@ namespace DalnoTia.Util
             if(File.Exists(filePath))
             {
                 // A zero result from WritePrivateProfileString means the write failed.
-                long OpStation = WritePrivateProfileString(Section, Key, Value, filePath);
-                if (OpStation == 0)
-                    return false;
-                else
-                    return true;
+                return WritePrivateProfileString(Section, Key, Value, filePath) != 0;
             }
             else
                 return false;
