@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace OLP_CommBase
 {
     /// <summary>
@@ -9,7 +11,7 @@ namespace OLP_CommBase
 
         public event delegate_Event InvokeEvent;
 
-        private System.Collections.Generic.Dictionary<int, bool> m_FilterEventList { get; set; }
+        private Dictionary<int, bool> m_FilterEventList { get; set; }
 
         private static EventHandle m_Instance { get; set; }
 
@@ -27,7 +29,7 @@ namespace OLP_CommBase
 
         public EventHandle()
         {
-            m_FilterEventList = new System.Collections.Generic.Dictionary<int, bool>();
+            m_FilterEventList = new Dictionary<int, bool>();
         }
 
         public void Invoke(int eType, object data)

@@ -50,7 +50,7 @@ namespace OLP_CommBase
 
         public void CreateLogFile(LOGLEVEL logLevel, string data)
         {
-            if ((int)logLevel < (int)RecordLevel)
+            if (logLevel < RecordLevel)
             {
                 return;
             }
@@ -80,7 +80,7 @@ namespace OLP_CommBase
 
         public void CreateLogFile(LOGLEVEL logLevel, byte[] data)
         {
-            if ((int)logLevel < (int)RecordLevel)
+            if (logLevel < RecordLevel)
             {
                 return;
             }
@@ -136,7 +136,7 @@ namespace OLP_CommBase
             // A new file is started on first use or once the current one reaches 5 MB. Names have
             // one-second resolution, so two rotations within the same second reuse the same name.
             if (string.IsNullOrEmpty(m_FileSavePath) || (File.Exists(m_FileSavePath) 
-                && new System.IO.FileInfo(m_FileSavePath).Length >= 5 * 1024 * 1024))
+                && new FileInfo(m_FileSavePath).Length >= 5 * 1024 * 1024))
             {
                 m_FileSavePath = GetFilePath(string.Format("{0}_{1}.txt", FileNamePrefix, DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss")));
             }

@@ -185,9 +185,6 @@ namespace OLP_CommBase.Util
                         pChecksum = (ushort)(pChecksum << 1);
                 }
             }
-            // The mask does nothing because the value is already a ushort.
-            pChecksum = (ushort)(pChecksum & 0xFFFF);
-
             return true;
         }
     } 
