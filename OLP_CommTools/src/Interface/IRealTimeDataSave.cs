@@ -1,5 +1,3 @@
-using OLP_CommBase.Interface;
-using OLP_CommTools.Comm;
 using System;
 
 namespace OLP_CommTools.Interface

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 
 using DORDEVIO;
-using OLP_CommBase;
 
 using OLP_CommTools.Interface;
 using OLP_CommTools.Comm;
@@ -247,7 +246,7 @@ namespace OLP_CommTools.Util
                         return;
                     }
 
-                    CallEvent(this.m_UpgradePercent, string.Format("Send --> {0}({1})", item.Description, ConvertBytes2ASCII(item.SendData)));
+                    CallEvent(this.m_UpgradePercent, string.Format("Send --> {0}({1})", item.Description, ConvertBytes2HexString(item.SendData)));
 
                     this.m_Comm_Data_Proc.SendData(item.SendData, 
                         key, item.RecvDataLen, -1);
@@ -345,7 +344,7 @@ namespace OLP_CommTools.Util
             }
 
             CallEvent(this.m_UpgradePercent,
-                string.Format("Recv --> {0}({1})", item.Description, ConvertBytes2ASCII(args.RecvData)));
+                string.Format("Recv --> {0}({1})", item.Description, ConvertBytes2HexString(args.RecvData)));
         }
 
         /// <summary>
@@ -385,7 +384,7 @@ namespace OLP_CommTools.Util
         /// </summary>
         /// <param name="data">待转换的字符</param>
         /// <returns>转换后的字符串</returns>
-        private string ConvertBytes2ASCII(byte[] data)
+        private string ConvertBytes2HexString(byte[] data)
         {
             string result = string.Empty;
             if (data == null || data.Length == 0)

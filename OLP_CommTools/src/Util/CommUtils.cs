@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Text;
 
 using OLP_CommBase;
@@ -59,10 +58,10 @@ namespace OLP_CommTools.Util
         /// 获取C#代码执行实例
         /// </summary>
         /// <param name="exeName">执行的程序名称</param>
-        /// <param name="paramsters">传入的请求参数</param>
+        /// <param name="parameters">传入的请求参数</param>
         /// <param name="msg">执行结果</param>
         /// <returns>返回执行结果</returns>
-        public bool GetScriptInstance(string exeName, string paramsters, out string msg)
+        public bool GetScriptInstance(string exeName, string parameters, out string msg)
         {
             // The dll and the script are looked up in the application folder, whatever the current
             // working directory.
@@ -83,13 +82,13 @@ namespace OLP_CommTools.Util
                 return false;
             }
 
-            var cctor = type.GetConstructor(new Type[] { typeof(string) });
+            var constructor = type.GetConstructor(new Type[] { typeof(string) });
 
-            var act = cctor.Invoke(new object[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "ExtendMethods.cs") });
+            var helper = constructor.Invoke(new object[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", "ExtendMethods.cs") });
 
-            var by = type.GetMethod("Execute", new Type[] { typeof(string), typeof(string), typeof(object[]) });
+            var execute = type.GetMethod("Execute", new Type[] { typeof(string), typeof(string), typeof(object[]) });
 
-            by.Invoke(act, new object[] { "ExecMethods", "ExecApp", new object[] { exeName, paramsters } });
+            execute.Invoke(helper, new object[] { "ExecMethods", "ExecApp", new object[] { exeName, parameters } });
 
             msg = "OK";
             return true;
@@ -115,7 +114,7 @@ namespace OLP_CommTools.Util
                 var values = (streamReader.ReadLine() ?? string.Empty).Split(';');
                 for (var i = 0; i < values.Length - 1; i++)
                 {
-                    dataTable.Columns.Add((values[i]));
+                    dataTable.Columns.Add(values[i]);
                 }
 
                 while (!streamReader.EndOfStream)
@@ -150,16 +149,16 @@ namespace OLP_CommTools.Util
             {
                 // A header row is written unless rows are appended to an existing file, which
                 // gets rows only.
-                var isFirst = isAppend && File.Exists(filePath);
+                var headerWritten = isAppend && File.Exists(filePath);
                 using (StreamWriter streamWriter = new StreamWriter(filePath, isAppend,Encoding.Default))
                 {
                     var stringBuilder = new StringBuilder();
                     // Output is tab-separated text named .xls, not a binary workbook.
-                    if (!isFirst)
+                    if (!headerWritten)
                     {
                         for (var i = 0; i < dataTable.Columns.Count; i++)
                         {
-                            stringBuilder.Append(dataTable.Columns[i].ColumnName.ToString() + "\t");
+                            stringBuilder.Append(dataTable.Columns[i].ColumnName + "\t");
                         }
                         stringBuilder.Append(Environment.NewLine);
                     }
@@ -199,7 +198,7 @@ namespace OLP_CommTools.Util
             try
             {
                 // As above; once the stream is open, its header has been written already.
-                var isFirst = streamWriter != null || (isAppend && File.Exists(filePath));
+                var headerWritten = streamWriter != null || (isAppend && File.Exists(filePath));
 
                 // The caller owns the stream once it is created here and must close it. filePath
                 // is used only when the stream is first opened.
@@ -209,11 +208,11 @@ namespace OLP_CommTools.Util
                 }
              
                 var stringBuilder = new StringBuilder();
-                if (!isFirst)
+                if (!headerWritten)
                 {
                     for (var i = 0; i < dataTable.Columns.Count; i++)
                     {
-                        stringBuilder.Append(dataTable.Columns[i].ColumnName.ToString() + "\t");
+                        stringBuilder.Append(dataTable.Columns[i].ColumnName + "\t");
                     }
                     stringBuilder.Append(Environment.NewLine);
                 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -120,7 +119,7 @@ namespace OLP_CommTools.Util
                         // columns, a and b.
                         for (var i = 0; i < values.Length - 1; i++)
                         {
-                            tempDataTable.Columns.Add((values[i]));
+                            tempDataTable.Columns.Add(values[i]);
                         }
 
                     }

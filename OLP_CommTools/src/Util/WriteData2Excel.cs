@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Linq;
 
 using System.Data;
 using System.IO;
@@ -99,7 +97,7 @@ namespace OLP_CommTools.Util
                         var values = context.Split(';');
                         for (var i = 0; i < values.Length - 1; i++)
                         {
-                            tempDataTable.Columns.Add((values[i]));
+                            tempDataTable.Columns.Add(values[i]);
                         }
                     }
                     else
