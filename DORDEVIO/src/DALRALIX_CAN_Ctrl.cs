@@ -1,14 +1,10 @@
 using OLP_CommBase;
 using SOLRAVO;
-using SOLRAVO.Comm;
-using SOLRAVO.Comm.Data;
 using SOLRAVO.Comm.Events;
 using DORDEVIO.Converter;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics.CodeAnalysis;
-using System.Timers;
 
 namespace DORDEVIO
 {

@@ -1,4 +1,3 @@
-using DORDEVIO.Util;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
@@ -189,10 +188,10 @@ namespace DORDEVIO
             }
             // Inset by half a pixel so the antialiased border runs along pixel centres; a 100 by
             // 50 panel gives 0.5, 0.5, 98.5, 48.5.
-            RectangleF rectF = new RectangleF((float)0.5f, (float)0.5f, (float)(Width - 1.5f), (float)(Height - 1.5f));
-            using (GraphicsPath path = this.GetFigurePath(rectF, (float)this.radious))
+            RectangleF rectF = new RectangleF(0.5f, 0.5f, Width - 1.5f, Height - 1.5f);
+            using (GraphicsPath path = this.GetFigurePath(rectF, this.radious))
             {
-                using (Pen pen = new Pen(this.borderColor, (float)this.borderSize))
+                using (Pen pen = new Pen(this.borderColor, this.borderSize))
                 {
                     // The region clips the control, including its children and mouse hits, to the
                     // rounded outline; the part of the border outside the path is clipped too. The

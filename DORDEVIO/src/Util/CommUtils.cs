@@ -1,7 +1,3 @@
-using OLP_CommBase;
-using SOLRAVO;
-using SOLRAVO.Comm.Data;
-using SOLRAVO.Comm.Events;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 
@@ -22,9 +18,9 @@ namespace DORDEVIO.Util
                 if (cusp)
                 {
                     rightMargin = 10;
-                    PointF point1 = new PointF((float)(rectangle.Width - 12), (float)(rectangle.Y + 10));
-                    PointF point2 = new PointF((float)(rectangle.Width - 12), (float)(rectangle.Y + 30));
-                    PointF point3 = new PointF((float)rectangle.Width, (float)(rectangle.Y + 20));
+                    PointF point1 = new PointF(rectangle.Width - 12, rectangle.Y + 10);
+                    PointF point2 = new PointF(rectangle.Width - 12, rectangle.Y + 30);
+                    PointF point3 = new PointF(rectangle.Width, rectangle.Y + 20);
                     PointF[] points = new PointF[] { point1, point2, point3 };
                     g.FillPolygon(brush, points);
                 }
