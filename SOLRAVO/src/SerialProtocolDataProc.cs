@@ -143,7 +143,7 @@ namespace SOLRAVO
                 // still decoded.
                 if (dataUnit.SendParamItem.AddCRC == true && recvData.Length >= (recvData[2] + 5))
                 { 
-                    int dataLen = recvData[2 ];
+                    int dataLen = recvData[2];
                     ushort crcData = 0;
                     // The checked span uses the reply's own byte count: a count of 8 gives 11
                     // bytes of header plus payload, followed by the CRC at indexes 11 (low) and 12

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using OLP_CommBase.Util;
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;

@@ -1,5 +1,4 @@
 using SOLRAVO.Comm.Events;
-using SOLRAVO.Config;
 
 namespace SOLRAVO.Interface
 {

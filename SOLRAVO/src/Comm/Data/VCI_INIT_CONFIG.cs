@@ -1,6 +1,3 @@
-using SOLRAVO.Comm;
-using SOLRAVO.Comm.Data;
-using SOLRAVO.Interface;
 using System;
 using System.Runtime.InteropServices;
 

@@ -1,6 +1,4 @@
 using OLP_CommBase.Util;
-using SOLRAVO.Comm.Data;
-using SOLRAVO.Comm.Events;
 using SOLRAVO.Config;
 using SOLRAVO.Interface;
 using System.Collections.Generic;

@@ -119,7 +119,7 @@ namespace SOLRAVO.Comm.Mode
             m_SendCount = 0;
             m_RecvCount = 0;
             m_ErrorCount = 0;
-            m_CommunicationThread = new Thread(new ThreadStart(BeginSendData));
+            m_CommunicationThread = new Thread(BeginSendData);
             m_CommunicationThread.Start();
         }
          
