@@ -5,7 +5,6 @@ using OLP_CommBase.Util;
 using OLP_CommTools.Comm;
 using OLP_CommTools.Factory;
 using OLP_CommTools.Interface;
-using OLP_CommTools.Util;
 using SOLRAVO.Comm.Events;
 using System;
 using System.Collections.Generic;

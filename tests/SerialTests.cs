@@ -1,8 +1,6 @@
 using DORDEVIO;
 using OLP_CommBase.Util;
-using SOLRAVO;
 using SOLRAVO.Comm.Events;
-using SOLRAVO.Config;
 using System.Collections.Generic;
 using System.IO.Ports;
 using System.Threading;
