@@ -76,10 +76,9 @@ namespace DalnoTia
             Type type = this.m_Assembly.GetType("OLP_CommBase.Util.CSScriptHelper");
             if (type == null)
                 return;
-            object obj = type.GetConstructor(new Type[] { typeof(string) }).Invoke(new object[] { Path.Combine(Application.StartupPath, "Config", "ExtendMethods.cs") });
+            object scriptHelper = type.GetConstructor(new Type[] { typeof(string) }).Invoke(new object[] { Path.Combine(Application.StartupPath, "Config", "ExtendMethods.cs") });
             MethodInfo methodInfo = type.GetMethod("Execute", new Type[] { typeof(string), typeof(string), typeof(object[]) });
-            methodInfo.Invoke(obj, new object[] { "ExecMethods", "ExecApp", new object[] { exeName, parameters } });
-            return;
+            methodInfo.Invoke(scriptHelper, new object[] { "ExecMethods", "ExecApp", new object[] { exeName, parameters } });
         }
         #endregion
     }
